@@ -1,0 +1,11 @@
+using TALNENOR.ViewModels.ViewModels.Base;
+
+namespace TALNENOR.ViewModels.ViewModels.Parkings
+{
+    /// <summary>
+    /// Has no state. It is only the navigation target of the privilege command.
+    /// </summary>
+    public class ParkingsPrivilegeViewModel : BaseViewModel
+    {
+    }
+}
