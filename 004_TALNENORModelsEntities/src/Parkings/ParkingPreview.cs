@@ -1,6 +1,7 @@
 using System;
 using System.Linq;
 using TALNENOR.Content.Translations;
+using TALNENOR.Models.Common;
 using TALNENOR.Models.Entities.Common;
 using TALNENOR.Models.Entities.Converter;
 using TALNENOR.Models.Enum;
@@ -194,6 +195,19 @@ namespace TALNENOR.Models.Entities.Parkings
         }
 
         #region Methods 
+        public bool HasCoordinates()
+        {
+            return Address?.Latitude != null && Address.Longitude != null;
+        }
+
+        /// <summary>
+        /// Null when the address has no coordinates.
+        /// </summary>
+        public Coordinates ToCoordinates()
+        {
+            return HasCoordinates() ? new Coordinates { Latitude = Address.Latitude.Value, Longitude = Address.Longitude.Value } : null;
+        }
+
         /// <summary>
         /// Splits the price into the pieces the map pin shows; the ranges are checked in order and
         /// each sets different fields.

@@ -57,9 +57,9 @@ namespace TALNENOR.ViewModels.Extensions
             // The user identifier is reset before the keys are removed.
             CacheHandler.UserIdentifier = string.Empty;
             // The removals are not awaited, so they may still be running when this method returns.
-            CacheHandler.RemoveCache<string>(CacheKeys.Firebase_User_Token_Connection);
-            CacheHandler.RemoveCache<string>(CacheKeys.Firebase_Identifier);
-            CacheHandler.RemoveCache<string>(CacheKeys.Firebase_User_Id_Token);
+            CacheHandler.RemoveCache<string>(CacheKeys.FBRefreshToken);
+            CacheHandler.RemoveCache<string>(CacheKeys.FBId);
+            CacheHandler.RemoveCache<string>(CacheKeys.FBAccessToken);
 
             userLogic.ClearCurrentUser();
         }

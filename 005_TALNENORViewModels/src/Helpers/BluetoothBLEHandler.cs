@@ -262,7 +262,7 @@ namespace TALNENOR.ViewModels.Helpers
 			ActivConnection?.CancelConnection();
 			ActivConnection = null;
 
-			Mvx.IoCProvider.IoCConstruct<BluetoothBLEHandler>().NotifyViewModel(BleMessageType.Deconnexion);
+			Mvx.IoCProvider.IoCConstruct<BluetoothBLEHandler>().NotifyViewModel(BleMessageType.StationDisconnected);
 		}
 
 		/// <summary>

@@ -1,3 +1,4 @@
+using System;
 using System.Collections.Generic;
 using System.Linq;
 
@@ -11,6 +12,15 @@ namespace TALNENOR.ViewModels.Helpers
             // Count() enumerates the source once and Skip enumerates it again. N greater than the
             // count returns everything.
             return source.Skip(System.Math.Max(0, source.Count() - N));
+        }
+
+        public static void ForEachItem<T>(this IEnumerable<T> source, Action<T> action)
+        {
+            // Runs the action on each item in order; the source is enumerated once.
+            foreach (T item in source)
+            {
+                action(item);
+            }
         }
     }
 }

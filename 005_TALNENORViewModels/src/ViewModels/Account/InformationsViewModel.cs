@@ -33,7 +33,7 @@ namespace TALNENOR.ViewModels.ViewModels.Account
         private TextFieldChecker lastname = new TextFieldChecker();
         private TextFieldChecker firstname = new TextFieldChecker();
         private TextFieldChecker phone = new TextFieldChecker();
-        private TextFieldChecker mail = new TextFieldChecker(checkValidation:RegularExpressionsHandler.CheckEmail);
+        private TextFieldChecker mail = new TextFieldChecker(RegularExpressionsHandler.CheckEmail);
 
         private bool isMailSubscriptionAccepted;
         private bool isPartnersMailSubscriptionAccepted;

@@ -14,7 +14,6 @@ using MvvmCross;
 using MvvmCross.Core;
 using Xamarin.Essentials;
 using System;
-using TALNENOR.Content.Images;
 using TALNENOR.Models.Extensions;
 
 namespace TALNENOR.ViewModels.ViewModels.Base

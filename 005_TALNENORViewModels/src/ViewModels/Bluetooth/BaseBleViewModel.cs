@@ -3,7 +3,6 @@ using System.Threading.Tasks;
 using MvvmCross;
 using MvvmCross.Commands;
 using MvvmCross.Plugin.Messenger;
-using TALNENOR.Logic;
 using TALNENOR.Models.Messages;
 using TALNENOR.ViewModels.Helpers;
 using Xamarin.Essentials;
@@ -257,7 +256,7 @@ namespace TALNENOR.ViewModels.ViewModels.Bluetooth
         {
             switch (message.Type)
             {
-                case BleMessageType.StationConnected:
+                case BleMessageType.DeviceReady:
                     StationConnected();
                     break;
 
@@ -269,11 +268,11 @@ namespace TALNENOR.ViewModels.ViewModels.Bluetooth
                     StationConnectionErrorReceived();
                     break;
 
-                case BleMessageType.StationMessageReceived:
+                case BleMessageType.Response:
                     BleStationMessageReceived(message);
                     break;
 
-                case BleMessageType.StationServiceDiscovered:
+                case BleMessageType.StationFound:
                     SearchCaracteristics();
                     break;
 
@@ -322,7 +321,7 @@ namespace TALNENOR.ViewModels.ViewModels.Bluetooth
                         SetAnimationReceived();
                         break;
                     // Only called on the preparation view.
-                    case BleInstruction.SetChargingMode:
+                    case BleInstruction.Config:
                         if (!response.IsErrorResponse)
                             StationReadyToPlug();
                         else

@@ -14,7 +14,6 @@ using TALNENOR.Models.Entities.Booking;
 using TALNENOR.Models.Entities.Common;
 using TALNENOR.Models.Enum;
 using TALNENOR.Models.Enum.Bluetooth;
-using TALNENOR.ViewModels.EntityDecorators;
 using TALNENOR.ViewModels.Extensions;
 using TALNENOR.ViewModels.Helpers;
 using TALNENOR.ViewModels.ViewModels.Common;
@@ -242,10 +241,10 @@ namespace TALNENOR.ViewModels.ViewModels.Bluetooth
                 // hidden.
                 switch ((await userCarLogic.GetLastCarUsed()).PlugType)
                 {
-                    case PlugType.T2:
+                    case PlugType.Type2:
                         IsLabelSelectionPlugT2Visible = true;
                         break;
-                    case PlugType.TE:
+                    case PlugType.TypeE:
                         IsLabelSelectionPlugTEVisible = true;
                         break;
                 }
@@ -255,7 +254,7 @@ namespace TALNENOR.ViewModels.ViewModels.Bluetooth
             // AuthCommandExecute sends this value.
             if (this.connectivityHelper?.HasInternet == false)
             {
-                walletIp = await CacheHandler.Get<string>(CacheKeys.LastIpWallet);
+                walletIp = await CacheHandler.Get<string>(CacheKeys.ConnectionIP);
             }
             else
             {
@@ -479,7 +478,7 @@ namespace TALNENOR.ViewModels.ViewModels.Bluetooth
                     return;
                 }
 
-                Mvx.IoCProvider.IoCConstruct<BluetoothBLEHandler>().NotifyViewModel(BleMessageType.Error, null);
+                Mvx.IoCProvider.IoCConstruct<BluetoothBLEHandler>().NotifyViewModel(BleMessageType.StationConnectionErrorReceived, null);
             }
 
             IsBusy = true;
@@ -525,7 +524,7 @@ namespace TALNENOR.ViewModels.ViewModels.Bluetooth
             else
             {
                 InfoLabel = Resources.BleColorPresetMessage;
-                BluetoothBLEHandler.FormatAndSendMessage(BleInstruction.Animation, ColorPresetsHandler.FormatPresetColorsForBLE(CurrentColorPreset));
+                BluetoothBLEHandler.FormatAndSendMessage(BleInstruction.SetAnimation, ColorPresetsHandler.FormatPresetColorsForBLE(CurrentColorPreset));
             }
         }
 
@@ -607,7 +606,7 @@ namespace TALNENOR.ViewModels.ViewModels.Bluetooth
             if (resas?.Count > 0 && this.connectivityHelper?.HasInternet == false)
             {
                 var lastResultsContainers = 
-                    await CacheHandler.Get<List<OfflineSynchroDataContainer>>(CacheKeys.LastOfflineResultsSent);
+                    await CacheHandler.Get<List<OfflineSynchroDataContainer>>(CacheKeys.PendingCheckoutSynchro);
                 
                 // The first offline save finds no cached list, so a new one is started. Each call
                 // appends one container and never replaces earlier ones.
@@ -620,10 +619,10 @@ namespace TALNENOR.ViewModels.ViewModels.Bluetooth
                     StationId = BookingInfo.StationId
                 });
 
-                CacheHandler.Save(CacheKeys.LastOfflineResultsSent, lastResultsContainers);
+                CacheHandler.Save(CacheKeys.PendingCheckoutSynchro, lastResultsContainers);
                 
                 var cachedBookings =
-                    await CacheHandler.Get<List<BookingPreview>>(CacheKeys.CachedBookings);
+                    await CacheHandler.Get<List<BookingPreview>>(CacheKeys.UserBookings);
 
                 if (cachedBookings?.Count > 0)
                 {
@@ -652,10 +651,10 @@ namespace TALNENOR.ViewModels.ViewModels.Bluetooth
                     
                     // The old entry is cleared and the filtered list is then written back under
                     // the same key.
-                    CacheHandler.RemoveCache<List<BookingPreview>>(CacheKeys.CachedBookings);
+                    CacheHandler.RemoveCache<List<BookingPreview>>(CacheKeys.UserBookings);
                     
                     await CacheHandler.Save(
-                        CacheKeys.CachedBookings, cachedBookings);
+                        CacheKeys.UserBookings, cachedBookings);
                 }
             }
             else if (resas?.Count > 0

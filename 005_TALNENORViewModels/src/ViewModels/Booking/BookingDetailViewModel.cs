@@ -299,7 +299,7 @@ namespace TALNENOR.ViewModels.ViewModels.Booking
                 // and no section becomes visible.
                 switch (BookingInfo?.Status)
                 {
-                    case Models.Enum.BookingStatus.Passed:
+                    case Models.Enum.BookingStatus.Terminated:
                         PageTitle = Resources.DetailReservation_Passed_Title;
                         break;
                     case Models.Enum.BookingStatus.InProgress:
@@ -307,7 +307,7 @@ namespace TALNENOR.ViewModels.ViewModels.Booking
                         IsInProgressVisible = true;
                         PageTitle = Resources.DetailReservation_InProgress_Title;
                         break;
-                    case Models.Enum.BookingStatus.ToCome:
+                    case Models.Enum.BookingStatus.ToComeUp:
                         IsToComeUpVisible = true;
                         PageTitle = Resources.DetailReservation_ToComeUp_Title;
                         break;

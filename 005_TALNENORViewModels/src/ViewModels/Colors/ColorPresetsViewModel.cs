@@ -104,9 +104,10 @@ namespace TALNENOR.ViewModels.ViewModels.Colors
 
             if (selectedPreset == null) return;
 
-            // Only the local favourite id changes here; it is what CloseViewModelCommandExecute
-            // later returns.
+            // The favourite is stored for GetFavoriteColorPreset; favId is what
+            // CloseViewModelCommandExecute later returns.
             favId = selectedPreset.Id;
+            await CacheHandler.Save(CacheKeys.FavoriteColorPreset, selectedPreset);
         }
     }
 }

@@ -184,10 +184,10 @@ namespace TALNENOR.ViewModels.ViewModels.Common
             }
 
             // Old entries are removed before saving so the cache holds only this load's lists.
-            CacheHandler.RemoveCache<List<TALNENOR.Models.Entities.Booking.BookingPreview>>(CacheKeys.PendingBookings);
-            CacheHandler.RemoveCache<List<TALNENOR.Models.Entities.Booking.BookingPreview>>(CacheKeys.ToComeBookings);
-            await CacheHandler.Save(CacheKeys.PendingBookings, userLogic.PendingBookings);
-            await CacheHandler.Save(CacheKeys.ToComeBookings, userLogic.ToComeBookings);
+            CacheHandler.RemoveCache<List<TALNENOR.Models.Entities.Booking.BookingPreview>>(CacheKeys.UserBookings);
+            CacheHandler.RemoveCache<List<TALNENOR.Models.Entities.Booking.BookingPreview>>(CacheKeys.ComingSoonUserBookings);
+            await CacheHandler.Save(CacheKeys.UserBookings, userLogic.PendingBookings);
+            await CacheHandler.Save(CacheKeys.ComingSoonUserBookings, userLogic.ToComeBookings);
 
             // True only when both booking calls succeed.
             return pendingResult.IsSuccess && toComeResult.IsSuccess;

@@ -173,7 +173,7 @@ namespace TALNENOR.ViewModels.ViewModels.Home
 
         private void NoParkingSearchCommandExecute()
         {
-            Mvx.IoCProvider.Resolve<IMvxMessenger>().Publish(new ChangeTabBarPageMessage(this, TabPage.Search));
+            Mvx.IoCProvider.Resolve<IMvxMessenger>().Publish(new ChangeTabBarPageMessage(this, TabPage.Map));
         }
 
         private async Task RefreshCommandExecute()

@@ -4,7 +4,6 @@ using TALNENOR.Interop.Handlers;
 using TALNENOR.Interop.Logics;
 using TALNENOR.ViewModels.ViewModels.Base;
 using TALNENOR.ViewModels.ViewModels.Onboarding;
-using TALNENOR.ViewModels.ViewModels.PreferencesSetting;
 using MvvmCross;
 using MvvmCross.Commands;
 using MvvmCross.Logging;

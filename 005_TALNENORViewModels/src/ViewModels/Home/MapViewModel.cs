@@ -480,7 +480,7 @@ namespace TALNENOR.ViewModels.ViewModels.Home
             {
                 if (userLogic != null)
                 {
-                    var (successfull, position) = await LocationHandler.LoadUserPosition(centerCamera: true);
+                    var (successfull, position) = await LocationHandler.LoadUserPosition(true);
                     if (successfull)
                     {
                         userLogic.UserPosition = position;
@@ -550,18 +550,18 @@ namespace TALNENOR.ViewModels.ViewModels.Home
                     // example, ids 3 and 7 give "3,7," and, after trimming, the Filters value
                     // "[3,7]". No activated filter gives null.
                     CurrentFilters
-                        .Where(f => f.FilterType == ParkingFilter.Normal)
+                        .Where(f => f.FilterType == ParkingFilter.Characteristic)
                         ?.ForEachItem(f =>
                         {
                             filterString += f.IsActivated ? $"{f.Characteristic.Id}," : string.Empty;
                         });
 
                     var heightSliderDataContext =
-                        CurrentFilters.FirstOrDefault(f => f.FilterType == ParkingFilter.Height) as
+                        CurrentFilters.FirstOrDefault(f => f.FilterType == ParkingFilter.MaxHeight) as
                             SliderFilterItemDataContext;
 
                     var timeSliderDataContext =
-                        CurrentFilters.FirstOrDefault(f => f.FilterType == ParkingFilter.Time) as
+                        CurrentFilters.FirstOrDefault(f => f.FilterType == ParkingFilter.Availability) as
                             SliderFilterItemDataContext;
 
                     if (filterString.EndsWith(",", StringComparison.InvariantCulture))

@@ -6,12 +6,7 @@ using TALNENOR.Models.Enum;
 using TALNENOR.Models.Messages;
 using TALNENOR.Models.Navigation;
 using TALNENOR.ViewModels.Helpers;
-using TALNENOR.ViewModels.Reports;
-using TALNENOR.ViewModels.Services;
 using TALNENOR.ViewModels.ViewModels.Base;
-using TALNENOR.ViewModels.ViewModels.Charger;
-using TALNENOR.ViewModels.ViewModels.DialogsBox;
-using TALNENOR.ViewModels.ViewModels.Payment;
 using MvvmCross;
 using MvvmCross.Commands;
 using MvvmCross.Plugin.Messenger;
@@ -37,7 +32,7 @@ namespace TALNENOR.ViewModels.ViewModels.Home
         /// <summary>
         /// A booking counts as in progress only while its status is Confirmed.
         /// </summary>
-        public bool IsBookingInProgress => Model != null && Model.Status == BookingStatus.Confirmed;
+        public bool IsBookingInProgress => Model != null && Model.Status == BookingStatus.InProgress;
         public bool IsToComeUpBooking => Model != null && Model.Status == BookingStatus.ToComeUp;
         public MvxCommand ExtendCommand => extandCommand ?? (extandCommand = new MvxCommand(ExtendCommandExecute));
         public MvxAsyncCommand StopCommand => stopCommand ?? (stopCommand = new MvxAsyncCommand(StopCommandExecute));

@@ -13,6 +13,7 @@ using TALNENOR.Models.Entities.Common;
 using TALNENOR.Models.Enum;
 using TALNENOR.Models.Messages;
 using TALNENOR.ViewModels.Extensions;
+using TALNENOR.ViewModels.Helpers;
 using TALNENOR.ViewModels.ViewModels.Base;
 using TALNENOR.ViewModels.ViewModels.Booking;
 using TALNENOR.ViewModels.ViewModels.Common;
@@ -457,7 +458,7 @@ namespace TALNENOR.ViewModels.ViewModels.Home
             }
             // The tab follows the tapped booking. An Ending status shows the passed list, and any
             // other status shows the to-come-up list.
-            IsPassedBooking = bookingPreview.Model.Status == BookingStatus.Ending;
+            IsPassedBooking = bookingPreview.Model.Status == BookingStatus.Terminated;
         }
 
         /// <summary>

@@ -96,9 +96,9 @@ namespace TALNENOR.ViewModels.ViewModels.Onboarding
                 // for this session alone.
                 if (!string.IsNullOrEmpty(userLogic.FBUserId))
                 {
-                    CacheHandler.Save(Models.Enum.CacheKeys.UserId, userLogic.FBUserId);
-                    CacheHandler.Save(Models.Enum.CacheKeys.UserToken, userLogic.FBUserToken);
-                    CacheHandler.Save(Models.Enum.CacheKeys.RefreshToken, userLogic.FBRefreshToken);
+                    CacheHandler.Save(Models.Enum.CacheKeys.FBId, userLogic.FBUserId);
+                    CacheHandler.Save(Models.Enum.CacheKeys.FBAccessToken, userLogic.FBUserToken);
+                    CacheHandler.Save(Models.Enum.CacheKeys.FBRefreshToken, userLogic.FBRefreshToken);
                 }
                 // These calls are not awaited, so the method returns before navigation finishes.
                 NavigationService?.ChangePresentation(new MvxClosePresentationHint(this));

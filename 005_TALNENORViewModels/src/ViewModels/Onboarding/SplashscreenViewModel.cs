@@ -49,7 +49,7 @@ namespace TALNENOR.ViewModels.ViewModels.Onboarding
             await ConfigurationProvider.Load();
             _ = ConfigurationProvider.HasConfiguration;
 
-            haveSeenOnboarding = await CacheHandler.Get<bool>(CacheKeys.HaveSeenOnboarding);
+            haveSeenOnboarding = await CacheHandler.Get<bool>(CacheKeys.HasSeenOnboarding);
             hasError = false;
             if (userLogic.IsUserLogged)
             {

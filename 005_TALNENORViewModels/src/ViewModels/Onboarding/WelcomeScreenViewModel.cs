@@ -365,7 +365,7 @@ namespace TALNENOR.ViewModels.ViewModels.Onboarding
                 CacheHandler.UserIdentifier = this.userIdentifier;
 
                 // get the booking in progress
-                List<BookingPreview> ongoingBooking = await CacheHandler.Get<List<BookingPreview>>(CacheKeys.CurrentBookingOngoingList);
+                List<BookingPreview> ongoingBooking = await CacheHandler.Get<List<BookingPreview>>(CacheKeys.UserBookings);
 
                 if (ongoingBooking?.Count > 0)
                 {
@@ -384,7 +384,7 @@ namespace TALNENOR.ViewModels.ViewModels.Onboarding
                 if (this.CurrentBooking == null)
                 {
                     // if no ongoing booking get the closest booking in cache that isnot finished
-                    List<BookingPreview> upcomingBooking = await CacheHandler.Get<List<BookingPreview>>(CacheKeys.CurrentBookingUpcomingList);
+                    List<BookingPreview> upcomingBooking = await CacheHandler.Get<List<BookingPreview>>(CacheKeys.ComingSoonUserBookings);
 
                     if (upcomingBooking?.Count > 0)
                     {
@@ -445,7 +445,7 @@ namespace TALNENOR.ViewModels.ViewModels.Onboarding
                 // The timer targets the next state change: the start for an Upcoming booking, the
                 // end for an InProgress one. Any other status, or an unparsable date, clears the
                 // booking.
-                if (((this.CurrentBooking.Status == BookingStatus.Upcoming) && DateHelper.TryParseDateTimeLocalKind(this.CurrentBooking.StartDate, out DateTime triggerDate)) ||
+                if (((this.CurrentBooking.Status == BookingStatus.ToComeUp) && DateHelper.TryParseDateTimeLocalKind(this.CurrentBooking.StartDate, out DateTime triggerDate)) ||
                     ((this.CurrentBooking.Status == BookingStatus.InProgress) && DateHelper.TryParseDateTimeLocalKind(this.CurrentBooking.EndDate, out triggerDate)))
                 {
                     TimeSpan delta = triggerDate.Subtract(DateTime.Now);

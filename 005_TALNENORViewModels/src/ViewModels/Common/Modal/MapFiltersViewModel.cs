@@ -116,7 +116,7 @@ namespace TALNENOR.ViewModels.ViewModels.Common.Modal
         /// </summary>
         public List<FilterItemDataContext> Types => Filters?.Where(f => f.FilterType == ParkingFilter.Characteristic && f.Characteristic.Type == FilterCharacteristicType.Type).ToList();
         public List<FilterItemDataContext> Details => Filters?.Where(f => f.FilterType == ParkingFilter.Characteristic && f.Characteristic.Type == FilterCharacteristicType.Detail).ToList();
-        public SliderFilterItemDataContext Slider => Filters?.Where(f => f.FilterType == ParkingFilter.Busy).FirstOrDefault() as SliderFilterItemDataContext;
+        public SliderFilterItemDataContext Slider => Filters?.Where(f => f.FilterType == ParkingFilter.Availability).FirstOrDefault() as SliderFilterItemDataContext;
 
         public SliderFilterItemDataContext MaxHeightFilter
         {
@@ -154,8 +154,8 @@ namespace TALNENOR.ViewModels.ViewModels.Common.Modal
 
                 // Filters must not be null here, and the slider filters are taken from the new
                 // list so the sliders follow each new list, including the one rebuilt by reset.
-                BusyFilter = Filters.FirstOrDefault(f => f.FilterType == ParkingFilter.Busy) as SliderFilterItemDataContext;
-                MaxHeightFilter = Filters.FirstOrDefault(f => f.FilterType == ParkingFilter.MaxHeightAutorized) as SliderFilterItemDataContext;
+                BusyFilter = Filters.FirstOrDefault(f => f.FilterType == ParkingFilter.Availability) as SliderFilterItemDataContext;
+                MaxHeightFilter = Filters.FirstOrDefault(f => f.FilterType == ParkingFilter.MaxHeight) as SliderFilterItemDataContext;
             }
         }
 
