@@ -279,7 +279,11 @@ namespace ParkingApi
             preview.StationId = station.Id;
             preview.StationPublicId = station.PublicId;
             preview.BookingPublicId = "R" + booking.Id;
-            preview.Parking = new ParkingPreview { Id = parking.Id, Name = parking.Name, Currency = parking.Currency, Address = parking.Address, Description = parking.Description };
+            preview.Parking = new ParkingPreview
+            {
+                Id = parking.Id, Name = parking.Name, Description = parking.Description, Currency = parking.Currency, Address = parking.Address,
+                EnergyRange = new EnergyRange { Min = parking.Stations.Min(s => s.Power), Max = parking.Stations.Max(s => s.Power) }
+            };
             preview.StartDate = Http.Text(booking.Start);
             preview.EndDate = Http.Text(booking.EffectiveEnd);
             preview.Status = Status(booking);

@@ -78,7 +78,7 @@ api.MapPost("/parkings/{parkingId}/stations/{stationId}/checkouts", async (HttpR
 api.MapPost("/user", async (HttpRequest req) =>
 {
     string uid = store.Authorize(req);
-    return Http.Json(store.CreateProfile(uid, await Http.Body<UserInfo>(req)), 201);
+    return Http.Json(store.CreateProfile(uid, await Http.Body<UserInfoWithToggle>(req)), 201);
 });
 api.MapGet("/user/{uid}", (HttpRequest req, string uid) => Http.Json(store.Profile(store.Authorize(req, uid))));
 api.MapPatch("/user/{uid}", async (HttpRequest req, string uid) =>
@@ -181,6 +181,8 @@ foreach (string outcome in new[] { "success", "cancel", "error" })
 app.MapGet("/", PublicAddress);
 app.MapGet("/ip", PublicAddress);
 
+app.MapFallback(() => Http.Done("No such route", 404));
+
 app.Run();
 
 static string FirebaseId(HttpRequest req) => req.Headers["firebaseId"].FirstOrDefault() is { Length: > 0 } uid ? uid : null;
@@ -191,4 +193,12 @@ static IResult PublicAddress(HttpContext context)
     return Results.Text((address?.IsIPv4MappedToIPv6 == true ? address.MapToIPv4() : address)?.ToString() ?? "", "text/plain");
 }
 
-static (int Skip, int Take) Paging(HttpRequest req) => (0, 0);
+/// <summary>
+/// BookingParameters pages by StartIndex (inclusive) and EndIndex (exclusive); none gives all.
+/// </summary>
+static (int Skip, int Take) Paging(HttpRequest req)
+{
+    int start = (int)Math.Max(Http.Number(req, "StartIndex") ?? 0, 0);
+    double? end = Http.Number(req, "EndIndex");
+    return (start, end > start ? (int)end - start : 0);
+}

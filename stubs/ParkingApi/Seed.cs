@@ -16,7 +16,7 @@ namespace ParkingApi
         [JsonProperty("parkings")]
         public List<SeedParking> Parkings { get; set; } = new();
 
-        public static Seed Load(string path) => JsonConvert.DeserializeObject<Seed>(File.ReadAllText(path));
+        public static Seed Load(string path) => JsonConvert.DeserializeObject<Seed>(System.IO.File.ReadAllText(path));
     }
 
     public class SeedCharacteristic

@@ -154,7 +154,7 @@ namespace ParkingApi
 
         #region Profile
 
-        public UserInfo CreateProfile(string uid, UserInfo info)
+        public UserInfo CreateProfile(string uid, UserInfoWithToggle info)
         {
             lock (gate)
             {
@@ -166,6 +166,9 @@ namespace ParkingApi
                     Email = info.Email ?? accounts.Values.FirstOrDefault(a => a.Uid == uid)?.Email,
                     OptinMailNortaTo = info.OptinMailNortaTo,
                     OptinMailPartenaires = info.OptinMailPartenaires,
+                    OptinCGV = info.OptinCGV,
+                    PhoneNumber = info.PhoneNumber,
+                    FcmToken = info.FcmToken,
                     PaymentWays = new List<PaymentWay>()
                 };
                 profiles[uid] = profile;

@@ -23,7 +23,7 @@ namespace TALNENOR.Logic.Services
                 {
                     try
                     {
-                        ip = await httpClient.GetStringAsync(ApiAddress);
+                        ip = await httpClient.GetStringAsync(Environment.GetEnvironmentVariable("TALNENOR_PUBLIC_IP_URL") ?? ApiAddress);
                         // Underscores are stripped from the reply before use.
                         ip = ip.Replace("_", "");
                         // Setting count to the limit ends the loop after the first success.

@@ -3,7 +3,6 @@ using TALNENOR.Content.Translations;
 using TALNENOR.Interop.Handlers;
 using TALNENOR.Models.Bluetooth;
 using TALNENOR.Models.Constants;
-using TALNENOR.Models.Dto;
 using TALNENOR.Models.Enum;
 using TALNENOR.Models.Enum.Bluetooth;
 using TALNENOR.Models.Messages;

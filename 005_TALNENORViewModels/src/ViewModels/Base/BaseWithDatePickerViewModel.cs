@@ -11,7 +11,7 @@ namespace TALNENOR.ViewModels.ViewModels.Base {
         public DateTimePickerDataContext DateTimePickerDataContext {
             // Created lazily, so the getter returns null only after null is assigned through the
             // setter.
-            get => dateTimePickerData ?? (dateTimePickerData = new DateTimePickerDataContext(null, null, NavigationService));
+            get => dateTimePickerData ?? (dateTimePickerData = new DateTimePickerDataContext((DateTime?)null, null, NavigationService));
             set => SetProperty(ref dateTimePickerData, value);
         }
 

@@ -188,7 +188,7 @@ namespace TALNENOR.ViewModels.ViewModels.Common
         /// values.
         /// </summary>
         public DateTimePickerDataContext(string startDate, string endDate, IMvxNavigationService navigationService = null, bool editMode = false)
-                                    : this(null, null, null, false)
+                                    : this((DateTime?)null, null, null, false)
         {
             DateTime? _startDate = null;
             DateTime? _endDate = null;

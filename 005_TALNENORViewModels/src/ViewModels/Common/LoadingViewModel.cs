@@ -7,7 +7,6 @@ using TALNENOR.Interop.Logics;
 using TALNENOR.Logic.Services;
 using TALNENOR.Models.Common;
 using TALNENOR.Models.Diagnostics;
-using TALNENOR.Models.Entities.ApiParameters;
 using TALNENOR.Models.Entities.Common;
 using TALNENOR.Models.Entities.Parkings;
 using TALNENOR.Models.Enum;

@@ -6,7 +6,6 @@ using TALNENOR.Models.Entities.Parkings;
 using TALNENOR.Models.Enum;
 using TALNENOR.Models.Extensions;
 using TALNENOR.Models.Messages;
-using TALNENOR.Models.Parkings;
 using TALNENOR.Models.Places;
 using TALNENOR.ViewModels.Extensions;
 using TALNENOR.ViewModels.Helpers;

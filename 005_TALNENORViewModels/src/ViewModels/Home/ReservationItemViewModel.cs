@@ -4,7 +4,6 @@ using TALNENOR.Interop.Logics;
 using TALNENOR.Models.Entities.Booking;
 using TALNENOR.Models.Enum;
 using TALNENOR.Models.Messages;
-using TALNENOR.Models.Navigation;
 using TALNENOR.ViewModels.Helpers;
 using TALNENOR.ViewModels.ViewModels.Base;
 using MvvmCross;

@@ -9,7 +9,6 @@ using TALNENOR.Models.Enum;
 using TALNENOR.ViewModels.Parameters;
 using System.ComponentModel;
 using TALNENOR.ViewModels.ViewModels.Parkings.Filters;
-using TALNENOR.Models.Filters;
 using TALNENOR.ViewModels.ViewModels.Base;
 using TALNENOR.ViewModels.ViewModels.Common;
 using System.Collections.Generic;

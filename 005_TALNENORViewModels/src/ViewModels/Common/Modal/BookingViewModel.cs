@@ -9,7 +9,6 @@ using TALNENOR.Models.Entities.Booking;
 using TALNENOR.Models.Entities.Booking.Parameters;
 using TALNENOR.Models.Entities.Cars;
 using TALNENOR.Models.Entities.Parkings;
-using TALNENOR.Models.Entities.Stations;
 using TALNENOR.Models.Enum;
 using TALNENOR.Models.Messages;
 using TALNENOR.Models.Prices;

@@ -1,6 +1,5 @@
 using TALNENOR.Interop.Logics;
 using TALNENOR.Models.Entities.Parkings;
-using TALNENOR.Models.Entities.Places;
 using TALNENOR.Models.Enum;
 using TALNENOR.Models.Places;
 using TALNENOR.ViewModels.ViewModels.Base;
