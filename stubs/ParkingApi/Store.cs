@@ -209,7 +209,7 @@ namespace ParkingApi
             }
         }
 
-        static readonly HashSet<string> Kept = new[] { "Id", "Address", "PaymentWays", "UserType" }
+        static readonly HashSet<string> Kept = new[] { "Address", "PaymentWays", "UserType" }
             .Select(JsonName<UserInfoWithToggle>).Where(n => n != null).ToHashSet();
 
         /// <summary>
