@@ -14,12 +14,15 @@ using System.Text.RegularExpressions;
 using System.Threading;
 using System.Threading.Tasks;
 using System.Windows.Input;
+using TALNENOR.Models.Enum;
+using TALNENOR.ViewModels.ViewModels.Home;
 
 namespace TALNENOR.ConsoleHost
 {
     /// <summary>
     /// Shows the view model on top as text (its properties, lists and commands) and acts on it from
-    /// lines read from the input: show, set Prop value, do Command [argument], back, wait [s], quit.
+    /// lines read from the input: show, set Prop value, do Command [argument], back, wait [s], quit;
+    /// on the main screen also tab, move (the map's centre) and pin (a tap on a car park's pin).
     /// </summary>
     public class ConsolePresenter : IMvxViewPresenter
     {
@@ -39,18 +42,43 @@ namespace TALNENOR.ConsoleHost
             set => navigationService = value;
         }
 
-        public IMvxViewModel Top => navigationService.Stack.LastOrDefault();
+        /// <summary>
+        /// The tabs of the main screen while it is open.
+        /// </summary>
+        public MainTabs Tabs { get; private set; }
+
+        /// <summary>
+        /// The screen on top; on the main screen, its selected tab.
+        /// </summary>
+        public IMvxViewModel Top
+        {
+            get
+            {
+                var top = navigationService.Stack.LastOrDefault();
+                return top is MainViewModel && Tabs != null ? Tabs.Current : top;
+            }
+        }
 
         public void Show(IMvxViewModel viewModel)
         {
             Interlocked.Exchange(ref lastChange, Environment.TickCount64);
             output.WriteLine($"-> {viewModel.GetType().Name}");
+            if (viewModel is MainViewModel)
+            {
+                Tabs = new MainTabs();
+                Tabs.Open();
+            }
         }
 
         public void Close(IMvxViewModel viewModel)
         {
             Interlocked.Exchange(ref lastChange, Environment.TickCount64);
             output.WriteLine($"<- {viewModel.GetType().Name}");
+            if (viewModel is MainViewModel)
+            {
+                Tabs?.Close();
+                Tabs = null;
+            }
         }
 
         /// <summary>
@@ -98,12 +126,21 @@ namespace TALNENOR.ConsoleHost
                     var property = target.GetType().GetProperty(parts[1][(parts[1].LastIndexOf('.') + 1)..]) ?? throw new InvalidOperationException("no property " + parts[1]);
                     property.SetValue(target, Convert(parts.Length > 2 ? parts[2] : "", property.PropertyType, viewModel));
                     return null;
+                case "tab":
+                    Tabs.Select(Enum.Parse<TabPage>(parts[1], true));
+                    Interlocked.Exchange(ref lastChange, Environment.TickCount64);
+                    return null;
+                case "move":
+                    return Tabs.MoveMap(double.Parse(parts[1], CultureInfo.InvariantCulture), double.Parse(parts[2], CultureInfo.InvariantCulture));
+                case "pin":
+                    Tabs.TapPin(int.Parse(parts[1]));
+                    return null;
                 case "do":
                     var command = Resolve(viewModel, parts[1]) as ICommand ?? throw new InvalidOperationException(parts[1] + " is not a command");
                     var argument = parts.Length > 2 ? Convert(line.Split(' ', 3)[2], CommandParameterType(command), viewModel) : null;
                     return Execute(command, argument);
                 default:
-                    throw new InvalidOperationException("commands: show, set <Property> <value>, do <Command> [argument], back, wait [seconds], quit");
+                    throw new InvalidOperationException("commands: show, set <Property> <value>, do <Command> [argument], back, wait [seconds], tab <Map|Favorites|Reservation|Compte>, move <latitude> <longitude>, pin <index>, quit");
             }
         }
 
@@ -216,6 +253,8 @@ namespace TALNENOR.ConsoleHost
                 return;
             }
             var text = new StringBuilder($"== {viewModel.GetType().Name}\n");
+            if (Tabs != null && viewModel == Tabs.Current)
+                text.Append($"  tabs: {string.Join(" ", Enum.GetNames<TabPage>().Select(t => t == Tabs.Selected.ToString() ? "[" + t + "]" : t))}\n");
             var commands = new StringBuilder();
             foreach (var property in viewModel.GetType().GetProperties(BindingFlags.Public | BindingFlags.Instance).OrderBy(p => p.Name))
             {

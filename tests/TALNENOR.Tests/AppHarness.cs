@@ -10,6 +10,8 @@ using System.Net.Http;
 using System.Net.Sockets;
 using System.Threading.Tasks;
 using TALNENOR.ConsoleHost;
+using TALNENOR.ViewModels.ViewModels.Home;
+using TALNENOR.ViewModels.ViewModels.Onboarding;
 using Xunit;
 
 [assembly: CollectionBehavior(DisableTestParallelization = true)]
@@ -83,8 +85,17 @@ namespace TALNENOR.Tests
             Environment.SetEnvironmentVariable("TALNENOR_CACHE_DIR", CacheFolder);
             UserDialogs.Output = Dialogs;
             UserDialogs.Answers.Clear();
-            Navigation = HostSetup.Initialize(null);
+            Presenter = new ConsolePresenter(TextWriter.Null);
+            Navigation = HostSetup.Initialize(Presenter);
+            Presenter.NavigationService = Navigation;
         }
+
+        public ConsolePresenter Presenter { get; }
+
+        /// <summary>
+        /// The main screen's tabs, while it is open.
+        /// </summary>
+        public MainTabs Tabs => Presenter.Tabs;
 
         public string CacheFolder { get; }
 
@@ -92,7 +103,10 @@ namespace TALNENOR.Tests
 
         public MvxNavigationService Navigation { get; }
 
-        public IMvxViewModel Top => Navigation.Stack.LastOrDefault();
+        /// <summary>
+        /// The screen on top; on the main screen, its selected tab.
+        /// </summary>
+        public IMvxViewModel Top => Presenter.Top;
 
         public static string NewEmail() => $"user{Guid.NewGuid():N}@example.com";
 
@@ -120,6 +134,28 @@ namespace TALNENOR.Tests
             }
             throw new TimeoutException($"{typeof(T).Name} not on top; on top: {Top?.GetType().Name}; dialogs: {Dialogs}");
         }
+
+        /// <summary>
+        /// A first start that creates an account, up to the main screen's map tab.
+        /// </summary>
+        public async Task<MapViewModel> SignUp(string email = null, string password = "Motdepasse1!")
+        {
+            Email = email ?? NewEmail();
+            await Start();
+            await (await WaitFor<OnboardingViewModel>()).GoToWelcomeScreenCommand.ExecuteAsync();
+            await (await WaitFor<WelcomeScreenViewModel>()).GoToCreateAccountCommand.ExecuteAsync();
+            var createAccount = await WaitFor<CreateAccountViewModel>();
+            createAccount.NameText.TextFieldValue = "Martin";
+            createAccount.FirstnameText.TextFieldValue = "Claire";
+            createAccount.EmailText.TextFieldValue = Email;
+            createAccount.PasswordText.TextFieldValue = password;
+            createAccount.UpdateCGUCommand.Execute(null);
+            await createAccount.CreateAccountCommand.ExecuteAsync();
+            await WaitFor<MainViewModel>(onTop: false);
+            return await WaitFor<MapViewModel>();
+        }
+
+        public string Email { get; private set; }
 
         public void Dispose()
         {

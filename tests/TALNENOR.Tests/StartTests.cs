@@ -19,19 +19,7 @@ namespace TALNENOR.Tests
         {
             var email = AppSession.NewEmail();
             using (var session = new AppSession())
-            {
-                await session.Start();
-                await (await session.WaitFor<OnboardingViewModel>()).GoToWelcomeScreenCommand.ExecuteAsync();
-                await (await session.WaitFor<WelcomeScreenViewModel>()).GoToCreateAccountCommand.ExecuteAsync();
-                var createAccount = await session.WaitFor<CreateAccountViewModel>();
-                createAccount.NameText.TextFieldValue = "Martin";
-                createAccount.FirstnameText.TextFieldValue = "Claire";
-                createAccount.EmailText.TextFieldValue = email;
-                createAccount.PasswordText.TextFieldValue = Password;
-                createAccount.UpdateCGUCommand.Execute(null);
-                await createAccount.CreateAccountCommand.ExecuteAsync();
-                await session.WaitFor<MainViewModel>(onTop: false);
-            }
+                await session.SignUp(email);
             using (var session = new AppSession())
             {
                 await session.Start();

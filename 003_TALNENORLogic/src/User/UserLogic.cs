@@ -8,7 +8,6 @@ using TALNENOR.Interop.Services;
 using TALNENOR.Logic.Services;
 using TALNENOR.Models.Common;
 using TALNENOR.Models.Constants;
-using TALNENOR.Models.Entities;
 using TALNENOR.Models.Entities.Account;
 using TALNENOR.Models.Entities.Booking;
 using TALNENOR.Models.Entities.Booking.Parameters;

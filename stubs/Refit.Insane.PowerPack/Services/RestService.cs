@@ -24,8 +24,15 @@ namespace Refit.Insane.PowerPack.Services
         public async Task<Response<TResult>> Execute<TApi, TResult>(Expression<Func<TApi, Task<TResult>>> executeApiMethod)
         {
             var client = (TApi)clients.GetOrAdd(typeof(TApi), type => new Lazy<object>(() => CreateClient(type))).Value;
-            var result = await executeApiMethod.Compile()(client).ConfigureAwait(false);
-            return new Response<TResult>(result);
+            try
+            {
+                return new Response<TResult>(await executeApiMethod.Compile()(client).ConfigureAwait(false));
+            }
+            catch (ApiRequestException e) when (e.InnerException is HttpRequestException transport)
+            {
+                // A transport failure reaches the caller as itself, as it did before Refit wrapped it.
+                throw transport;
+            }
         }
 
         private static object CreateClient(Type apiType)
