@@ -22,7 +22,8 @@ namespace TALNENOR.ConsoleHost
     /// <summary>
     /// Shows the view model on top as text (its properties, lists and commands) and acts on it from
     /// lines read from the input: show, set Prop value, do Command [argument], back, wait [s], quit;
-    /// on the main screen also tab, move (the map's centre) and pin (a tap on a car park's pin).
+    /// on the main screen also tab, move (the map's centre) and pin (a tap on a car park's pin); on the
+    /// place search, search [text].
     /// </summary>
     public class ConsolePresenter : IMvxViewPresenter
     {
@@ -68,6 +69,10 @@ namespace TALNENOR.ConsoleHost
                 Tabs = new MainTabs();
                 Tabs.Open();
             }
+            else if (viewModel is TALNENOR.ViewModels.ViewModels.Common.Modal.MapSearchViewModel search)
+                Places.Join(search);
+            else if (viewModel is TALNENOR.ViewModels.ViewModels.Common.Modal.DatePickerViewModel picker)
+                DatePicker.Join(picker);
         }
 
         public void Close(IMvxViewModel viewModel)
@@ -118,7 +123,9 @@ namespace TALNENOR.ConsoleHost
                 case "show":
                     return null;
                 case "wait":
-                    return Task.Delay(TimeSpan.FromSeconds(parts.Length > 1 ? double.Parse(parts[1], CultureInfo.InvariantCulture) : 1));
+                    // Slept here: Settle stops waiting for an action once the screens are quiet.
+                    Thread.Sleep(TimeSpan.FromSeconds(parts.Length > 1 ? double.Parse(parts[1], CultureInfo.InvariantCulture) : 1));
+                    return null;
                 case "back":
                     return Execute(Resolve(viewModel, "CloseViewModelCommand") as ICommand, null);
                 case "set":
@@ -135,12 +142,16 @@ namespace TALNENOR.ConsoleHost
                 case "pin":
                     Tabs.TapPin(int.Parse(parts[1]));
                     return null;
+                case "search":
+                    // As the map search view: the places found for the typed text fill the list.
+                    ((TALNENOR.ViewModels.ViewModels.Common.Modal.MapSearchViewModel)viewModel).SetItems(Places.Search(line.Substring(6).Trim()));
+                    return null;
                 case "do":
                     var command = Resolve(viewModel, parts[1]) as ICommand ?? throw new InvalidOperationException(parts[1] + " is not a command");
                     var argument = parts.Length > 2 ? Convert(line.Split(' ', 3)[2], CommandParameterType(command), viewModel) : null;
                     return Execute(command, argument);
                 default:
-                    throw new InvalidOperationException("commands: show, set <Property> <value>, do <Command> [argument], back, wait [seconds], tab <Map|Favorites|Reservation|Compte>, move <latitude> <longitude>, pin <index>, quit");
+                    throw new InvalidOperationException("commands: show, set <Property> <value>, do <Command> [argument], back, wait [seconds], tab <Map|Favorites|Reservation|Compte>, move <latitude> <longitude>, pin <index>, search [text], quit");
             }
         }
 
@@ -207,7 +218,8 @@ namespace TALNENOR.ConsoleHost
             {
                 await Task.Delay(100);
                 var quiet = Environment.TickCount64 - Interlocked.Read(ref lastChange);
-                var busy = Top is TALNENOR.ViewModels.ViewModels.Base.BaseViewModel baseViewModel && baseViewModel.IsBusy;
+                var busy = Top is TALNENOR.ViewModels.ViewModels.Base.BaseViewModel baseViewModel && baseViewModel.IsBusy
+                           && !(Top.GetType().GetProperty("Url")?.GetValue(Top) is string page && page.Length > 0 && page != loadedUrl); // it waits for its page
                 if ((action == null || action.IsCompleted) && quiet >= 300 && !busy || quiet >= 1500 && !busy)
                     break;
             }
@@ -240,6 +252,9 @@ namespace TALNENOR.ConsoleHost
             }
             output.WriteLine($"[web] loaded {finalUrl}");
             loadedUrl = finalUrl;
+            // As BookingFragment: a page that moved on to another address ends the screen's wait.
+            if (finalUrl != url && viewModel is TALNENOR.ViewModels.ViewModels.Base.BaseViewModel waiting)
+                waiting.IsBusy = false;
             update.Execute(finalUrl);
             return true;
         }

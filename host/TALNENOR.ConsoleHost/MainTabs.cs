@@ -118,9 +118,16 @@ namespace TALNENOR.ConsoleHost
                 Map.NavigateExtendBookingCommandExecute();
             }
             else if (e.PropertyName == nameof(MapViewModel.ShouldCenterCamera) && Map.ShouldCenterCamera)
+            {
+                // As MapFragment: the camera moves to the user's position (or the default one) and
+                // its new centre is registered.
                 Map.ShouldCenterCamera = false;
+                Map.RegisterCoordinatesOfMapCenterPoint(null);
+            }
             else if (e.PropertyName == nameof(MapViewModel.ShouldClearMapPins) && Map.ShouldClearMapPins)
                 Map.ShouldClearMapPins = false;
+            else if (e.PropertyName == nameof(MapViewModel.SearchPosition))
+                Map.RegisterCoordinatesOfMapCenterPoint(Map.SearchPosition); // the camera moves to the place found
         }
 
         private void OnReservationPropertyChanged(object sender, PropertyChangedEventArgs e)

@@ -1,5 +1,6 @@
 // The data file of the server stand-in (seed.json): car parks with their hours, prices and
-// stations, and the characteristics list. Read once at start; the state then lives in memory.
+// stations, the characteristics list and the owners. Read once at start; the state then lives in
+// memory.
 using Newtonsoft.Json;
 using TALNENOR.Models.Entities.Common;
 
@@ -15,6 +16,12 @@ namespace ParkingApi
 
         [JsonProperty("parkings")]
         public List<SeedParking> Parkings { get; set; } = new();
+
+        /// <summary>
+        /// E-mails of the accounts that the owner portal has made owners; their profiles say so.
+        /// </summary>
+        [JsonProperty("owners")]
+        public List<string> Owners { get; set; } = new();
 
         public static Seed Load(string path) => JsonConvert.DeserializeObject<Seed>(System.IO.File.ReadAllText(path));
     }

@@ -8,6 +8,7 @@ using Newtonsoft.Json.Serialization;
 using TALNENOR.Models.Entities.Account;
 using TALNENOR.Models.Entities.Cars;
 using TALNENOR.Models.Entities.Common;
+using TALNENOR.Models.Enum;
 using TALNENOR.Models.Firebase;
 
 namespace ParkingApi
@@ -29,12 +30,14 @@ namespace ParkingApi
         readonly Dictionary<string, UserInfoWithToggle> profiles = new();
         readonly Dictionary<string, List<Car>> cars = new();
         readonly Dictionary<string, List<string>> favorites = new();
+        readonly HashSet<string> owners;
         int nextId = 1000;
 
         public Store(Seed seed, TimeSpan tokenLifetime)
         {
             this.tokenLifetime = tokenLifetime;
             LoadParkings(seed);
+            owners = new HashSet<string>(seed.Owners, StringComparer.OrdinalIgnoreCase);
         }
 
         string NewId() => (++nextId).ToString();
@@ -156,6 +159,7 @@ namespace ParkingApi
 
         public UserInfo CreateProfile(string uid, UserInfoWithToggle info)
         {
+            if (string.IsNullOrWhiteSpace(info.FirstName) || string.IsNullOrWhiteSpace(info.LastName)) throw new ApiError(400, "First and last names are required");
             lock (gate)
             {
                 if (profiles.ContainsKey(uid)) throw new ApiError(409, "The user already exists");
@@ -169,7 +173,8 @@ namespace ParkingApi
                     OptinCGV = info.OptinCGV,
                     PhoneNumber = info.PhoneNumber,
                     FcmToken = info.FcmToken,
-                    PaymentWays = new List<PaymentWay>()
+                    PaymentWays = new List<PaymentWay>(),
+                    UserType = owners.Contains(accounts.Values.FirstOrDefault(a => a.Uid == uid)?.Email ?? "") ? UserType.Owner : UserType.Customer
                 };
                 profiles[uid] = profile;
                 return profile;

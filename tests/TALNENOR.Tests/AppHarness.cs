@@ -43,7 +43,7 @@ namespace TALNENOR.Tests
             Url = "http://127.0.0.1:" + ((IPEndPoint)listener.LocalEndpoint).Port;
             listener.Stop();
             process = Process.Start(new ProcessStartInfo("dotnet", $"\"{dll}\" --urls {Url}") { RedirectStandardOutput = true, RedirectStandardError = true });
-            process.OutputDataReceived += (s, e) => { };
+            process.OutputDataReceived += (s, e) => { lock (output) output.AppendLine(e.Data); };
             process.ErrorDataReceived += (s, e) => { };
             process.BeginOutputReadLine();
             process.BeginErrorReadLine();
@@ -65,6 +65,13 @@ namespace TALNENOR.Tests
         }
 
         public string Url { get; }
+
+        private readonly System.Text.StringBuilder output = new System.Text.StringBuilder();
+
+        /// <summary>
+        /// What the server has written to its output so far.
+        /// </summary>
+        public string Output { get { lock (output) return output.ToString(); } }
 
         public void Dispose()
         {

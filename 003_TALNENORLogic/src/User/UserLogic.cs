@@ -315,8 +315,12 @@ namespace TALNENOR.Logic.User
 
         #region Bookings
 
+        /// <summary>
+        /// A booking paid with a new card saves that card on the profile.
+        /// </summary>
         public async Task<Response<BookingInit>> InitBooking(string startDate, BookingBody bookingParameters)
         {
+            currentUser = null;
             return await serviceLogic.MakeRequest<IUserBookingService, BookingInit>(
                 api => api.InitBooking(FBUserToken, FBUserId, startDate, bookingParameters),
                 ServiceHelpers.HandleRefreshTokenException,

@@ -260,6 +260,7 @@ namespace TALNENOR.ViewModels.Helpers
 			CrossBleAdapter.Current.StopScan();
 			ActivConnection?.CancelConnection();
 			ActivConnection = null;
+			ResetAll();
 
 			Mvx.IoCProvider.IoCConstruct<BluetoothBLEHandler>().NotifyViewModel(BleMessageType.StationDisconnected);
 		}
@@ -519,12 +520,9 @@ namespace TALNENOR.ViewModels.Helpers
 					// Delai de 1 sec avant de reessayer l'envoie de l'instruction
 					if (isError == BleResponse.BadToken && InstructionsSentStack.Count(i => i.InstructionKind == bleInstruction.InstructionKind) < 100)
 					{
-						// The returned task is not awaited, so the resend goes out at once without
-						// waiting.
-						Task.Delay(1000);
 						// The resend reuses the stored message text, which holds the token value
 						// from the time it was first formatted.
-						SendMessage(bleInstruction.InstructionKind, bleInstruction.Instruction);
+						Task.Delay(1000).ContinueWith(_ => SendMessage(bleInstruction.InstructionKind, bleInstruction.Instruction));
 					}
 					else
 					{

@@ -293,6 +293,7 @@ namespace TALNENOR.ViewModels.ViewModels.Bluetooth
             if (message?.Response != null)
             {                    
                 var response = message.Response;
+                IsBusy = false;
                 switch (response.InstructionKind)
                 {
                     // Answers to these instructions are received and deliberately dropped. Only
@@ -422,8 +423,8 @@ namespace TALNENOR.ViewModels.ViewModels.Bluetooth
             // path as a lost link, including the Disconnect there.
             if (!connection)
                 Mvx.IoCProvider.IoCConstruct<BluetoothBLEHandler>().NotifyViewModel(BleMessageType.StationConnectionErrorReceived);
-            // IsBusy is set after either outcome. In this class only StationConnected and
-            // StationDisconnected clear it.
+            // IsBusy is set after either outcome. In this class StationConnected,
+            // StationDisconnected and a station answer clear it.
             IsBusy = true;
         }
 

@@ -74,15 +74,15 @@ namespace TALNENOR.ViewModels.ViewModels.Cars
         public List<string> FuelSelectionDropdown => new List<string>
         {
             CarSelectionExtension.FuelTypeToText(FuelType.Electric),
-            CarSelectionExtension.FuelTypeToText(FuelType.NaturalGaz),
+            CarSelectionExtension.FuelTypeToText(FuelType.LPG),
             CarSelectionExtension.FuelTypeToText(FuelType.Petrol),
             CarSelectionExtension.FuelTypeToText(FuelType.Diesel),
-            CarSelectionExtension.FuelTypeToText(FuelType.Other)
+            CarSelectionExtension.FuelTypeToText(FuelType.E85)
         };
 
         public List<string> PlugSelectionDropdown => new List<string>
         {
-            CarSelectionExtension.PlugTypeToText(PlugType.Type1),
+            CarSelectionExtension.PlugTypeToText(PlugType.TypeE),
             CarSelectionExtension.PlugTypeToText(PlugType.Type2)
         };
 

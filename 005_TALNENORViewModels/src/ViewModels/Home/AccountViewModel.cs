@@ -108,11 +108,11 @@ namespace TALNENOR.ViewModels.ViewModels.Home
             // Logged-out users keep the values set in Initialize.
             if (userLogic.IsUserLogged)
             {
-                // The busy indicator covers the preset reset and the car lookup, but not the owner
+                // The busy indicator covers the preset read and the car lookup, but not the owner
                 // lookup below.
                 using (StartBusyContext())
                 {
-                    CurrentColorPreset = ColorPresetsHandler.GetDefaultPreset();
+                    CurrentColorPreset = await ColorPresetsHandler.GetFavoriteColorPreset();
                     PresetNameDisplayed = false;
 
                     await GetLastCarUsed();
@@ -163,7 +163,7 @@ namespace TALNENOR.ViewModels.ViewModels.Home
 
         private Task AboutCommandExecute() => NavigationService.Navigate<AboutViewModel>();
 
-        private Task BleCommandExecute() => NavigationService.Navigate<ViewModels.Bluetooth.BlePairingViewModel>();
+        private Task BleCommandExecute() => NavigationService.Navigate<BleViewModel>();
 
         private async Task ColorChoiceCommandExecute()
         {

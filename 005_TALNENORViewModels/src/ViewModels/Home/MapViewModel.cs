@@ -456,11 +456,11 @@ namespace TALNENOR.ViewModels.ViewModels.Home
                 {
                     await ApplyFilter(new Coordinates { Latitude = newSearchPosition.Latitude, Longitude = newSearchPosition.Longitude });
                 }
-                if (this.UserPosition != newSearchPosition)
+                if (UserPosition?.Latitude != newSearchPosition.Latitude || UserPosition?.Longitude != newSearchPosition.Longitude)
                 {
                     // SetProperty returns false when the value is unchanged. Raising manually
                     // still notifies the view when the same place is searched again.
-                    if (!SetProperty(ref searchPosition, newSearchPosition))
+                    if (!SetProperty(ref searchPosition, newSearchPosition, nameof(SearchPosition)))
                     {
                         RaisePropertyChanged(() => SearchPosition);
                     }

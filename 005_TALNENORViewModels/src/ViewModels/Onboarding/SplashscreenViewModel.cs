@@ -69,6 +69,7 @@ namespace TALNENOR.ViewModels.ViewModels.Onboarding
                 }
                 else
                 {
+                    userLogic.ClearCurrentUser();
                     System.Console.WriteLine("[Error] SpashscreenViewModel LoadContent failed to get id token");
                 }
             }

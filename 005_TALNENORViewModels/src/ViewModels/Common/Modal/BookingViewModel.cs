@@ -449,14 +449,14 @@ namespace TALNENOR.ViewModels.ViewModels.Common.Modal
             if (Url.ToLowerInvariant().Contains(ErrorHash))
             {
                 IsWebViewVisible = false;
-                Mvx.IoCProvider.Resolve<IMvxMessenger>().Publish(new CloseBottomSheetMessage(this));
+                await NavigationService.Close(this);
                 DialogHelper.ShowErrorToast(Resources.Error_Booking_During_Transaction);
             }
 
             if (Url.ToLowerInvariant().Contains(CancelHash))
             {
                 IsWebViewVisible = false;
-                Mvx.IoCProvider.Resolve<IMvxMessenger>().Publish(new CloseBottomSheetMessage(this));     
+                await NavigationService.Close(this);
             }
         }
 
@@ -492,7 +492,7 @@ namespace TALNENOR.ViewModels.ViewModels.Common.Modal
                     };
 
                     var initBookingResponse = await this.userLogic.InitBooking(
-                        DateHelper.ToLocalDateString(DateTimePickerDataContext.DateFilterEnd), paramBooking);
+                        DateHelper.ToLocalDateString(DateTimePickerDataContext.DateFilterStart), paramBooking);
                     if (initBookingResponse.IsSuccess)
                     {
                         bookingId = initBookingResponse.Results.Message.BookingId;
@@ -524,7 +524,7 @@ namespace TALNENOR.ViewModels.ViewModels.Common.Modal
                         PaymentWay = new PaymentWay()
                     };
 
-                    var bookingResponse = await this.userLogic.InitBooking(DateHelper.ToLocalDateString(DateTimePickerDataContext.DateFilterEnd), newPaymentWay);
+                    var bookingResponse = await this.userLogic.InitBooking(DateHelper.ToLocalDateString(DateTimePickerDataContext.DateFilterStart), newPaymentWay);
                     
                     if (bookingResponse.IsSuccess)
                     {
@@ -561,7 +561,7 @@ namespace TALNENOR.ViewModels.ViewModels.Common.Modal
 
         private void BackCommandExecute()
         {
-            Mvx.IoCProvider.Resolve<IMvxMessenger>().Publish(new CloseBottomSheetMessage(this));
+            NavigationService.Close(this);
         }
 
         private async Task ChangeCarCommandExecute()

@@ -209,7 +209,8 @@ namespace TALNENOR.ViewModels.ViewModels.Common.Modal
                 }
             }
 
-            Filters = parameter;
+            // Copies are edited, so closing without validating leaves the caller's filters as they were.
+            Filters = parameter.Select(f => f.Copy()).ToList();
         }
 
         private Task ValidateCommandExecute()

@@ -36,6 +36,8 @@ namespace TALNENOR.ViewModels.ViewModels.Parkings.Filters
 
         public bool HasDescription => FilterType.HasDescription();
 
+        public FilterItemDataContext Copy() => (FilterItemDataContext)MemberwiseClone();
+
         private bool isActivated;
         public bool IsActivated
         {
