@@ -66,13 +66,13 @@ namespace TALNENOR.ConsoleHost
         }
 
         /// <summary>
-        /// Shows a tab: favourites load each time, the other tabs on their first showing; the map and
-        /// bookings tabs check their pending booking.
+        /// Shows a tab: the account tab loads on its first showing; favourites load, and the map and
+        /// bookings tabs check their pending booking, each time they show (as their fragments do).
         /// </summary>
         public void Select(TabPage page)
         {
             Selected = page;
-            if (Current is FavoritesViewModel || !loaded[(int)page])
+            if (page != TabPage.Compte || !loaded[(int)page])
             {
                 loaded[(int)page] = true;
                 if (page == TabPage.Map)

@@ -55,15 +55,14 @@ namespace ParkingApi
         SeedStation Station(BookingState booking) => Parking(booking.ParkingId).Stations.First(s => s.Id == booking.StationId);
 
         /// <summary>
-        /// The window starts at the startDate query (else the body's start) and ends at the body's
-        /// end. A saved card pays at once; an empty payment way answers a payment page address.
+        /// The window comes from the body (the startDate query is not read). A saved card pays at
+        /// once; an empty payment way answers a payment page address.
         /// </summary>
-        public BookingInit InitBooking(string uid, string startDate, BookingBody body, string origin)
+        public BookingInit InitBooking(string uid, BookingBody body, string origin)
         {
-            startDate ??= body.StartDate;
             if (body.Car == null) throw new ApiError(400, "A car is required");
-            if (Http.Date(startDate) == null || Http.Date(body.EndDate) == null) throw new ApiError(400, "Start and end dates are required");
-            var (start, end) = Http.Window(startDate, body.EndDate);
+            if (Http.Date(body.StartDate) == null || Http.Date(body.EndDate) == null) throw new ApiError(400, "Start and end dates are required");
+            var (start, end) = Http.Window(body.StartDate, body.EndDate);
             if (end <= DateTimeOffset.Now) throw new ApiError(400, "The booking period is over");
             lock (gate)
             {

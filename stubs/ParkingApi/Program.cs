@@ -144,7 +144,7 @@ api.MapDelete("/user/{uid}/favorites/{parkingId}", (HttpRequest req, string uid,
 api.MapPost("/user/{uid}/initbooking", async (HttpRequest req, string uid) =>
 {
     store.Authorize(req, uid);
-    return Http.Json(store.InitBooking(uid, Http.Query(req, "startDate"), await Http.Body<BookingBody>(req), $"{req.Scheme}://{req.Host}"));
+    return Http.Json(store.InitBooking(uid, await Http.Body<BookingBody>(req), $"{req.Scheme}://{req.Host}"));
 });
 api.MapGet("/user/{uid}/bookings", (HttpRequest req, string uid) =>
 {

@@ -250,9 +250,12 @@ namespace TALNENOR.Tests
         {
             using var session = new AppSession();
             await session.SignUp();
+            await session.Navigation.Navigate<InformationsViewModel>();
+            var informations = await session.WaitFor<InformationsViewModel>();
+            informations.Phone.TextFieldValue = "0612345678";
             UserLogic.FBUserToken = "expired";
             UserLogic.FBRefreshToken = "unknown";
-            _ = session.Navigation.Navigate<InformationsViewModel>();
+            await informations.SaveInfosCommand.ExecuteAsync();
             await session.WaitFor<WelcomeScreenViewModel>(_ => session.Dialogs.ToString().Contains(Resources.ExpiredToken_Toast_Message));
             Assert.False(UserLogic.IsUserLogged);
         }
