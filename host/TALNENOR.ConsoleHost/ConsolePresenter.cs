@@ -144,7 +144,8 @@ namespace TALNENOR.ConsoleHost
                     return null;
                 case "search":
                     // As the map search view: the places found for the typed text fill the list.
-                    ((TALNENOR.ViewModels.ViewModels.Common.Modal.MapSearchViewModel)viewModel).SetItems(Places.Search(line.Substring(6).Trim()));
+                    (viewModel as TALNENOR.ViewModels.ViewModels.Common.Modal.MapSearchViewModel ?? throw new InvalidOperationException("search is for the place search screen"))
+                        .SetItems(Places.Search(line.Substring(6).Trim()));
                     return null;
                 case "do":
                     var command = Resolve(viewModel, parts[1]) as ICommand ?? throw new InvalidOperationException(parts[1] + " is not a command");

@@ -189,9 +189,9 @@ namespace TALNENOR.Tests
             var map = session.Tabs.Map;
             await Until(() => map.HasInProgressBooking, "no banner on the map");
             await Until(() => session.Tabs.Reservation.ToComeUpBookings?.SingleOrDefault()?.Model.Id == map.BookingInfo.Id, "not in the bookings tab");
+            await Release(map.BookingInfo.Id);
             booking.BackCommand.Execute(null);
             await session.WaitFor<MapViewModel>();
-            await Release(map.BookingInfo.Id);
         }
 
         /// <summary>

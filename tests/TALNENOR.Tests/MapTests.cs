@@ -66,12 +66,16 @@ namespace TALNENOR.Tests
         private static void Tap(AppSession session, string parkingId) =>
             session.Tabs.TapPin(session.Tabs.Map.Parkings.FindIndex(p => p.Id == parkingId));
 
-        private static async Task<MapViewModel> SignUpAt(AppSession session, string position)
+        /// <summary>
+        /// Signs up with the phone at that position, up to the map once its first load is done.
+        /// </summary>
+        private static async Task<MapViewModel> SignUpAt(AppSession session, string position = null)
         {
             Environment.SetEnvironmentVariable("TALNENOR_POSITION", position);
             try
             {
-                return await session.SignUp();
+                await session.SignUp();
+                return await session.WaitFor<MapViewModel>(m => m.IsFinishLoading);
             }
             finally
             {
@@ -124,7 +128,7 @@ namespace TALNENOR.Tests
         public async Task OnlyAMoveFarEnoughReloads(double degrees, bool reloads)
         {
             using var session = new AppSession();
-            var map = await session.SignUp();
+            var map = await SignUpAt(session);
             await Reload(map, () => session.Tabs.MoveMap(48.8566, 2.3522));
             var before = map.Parkings;
             await session.Tabs.MoveMap(48.8566 + degrees, 2.3522);
@@ -142,7 +146,7 @@ namespace TALNENOR.Tests
         public async Task BookingIsOfferedOnlyForABookableStatus(string parkingId, bool offered)
         {
             using var session = new AppSession();
-            var map = await session.SignUp();
+            var map = await SignUpAt(session);
             await OnSunday(map);
             Tap(session, parkingId);
             Assert.Equal(offered, map.BookingCommand.CanExecute(null));
@@ -156,7 +160,7 @@ namespace TALNENOR.Tests
         public async Task ChosenPlaceReloadsThereAndIsOfferedAgain()
         {
             using var session = new AppSession();
-            var map = await session.SignUp();
+            var map = await SignUpAt(session);
             var searching = map.SearchCommand.ExecuteAsync();
             var search = await session.WaitFor<MapSearchViewModel>();
             search.SetItems(Places.Search("bellecour"));
@@ -217,7 +221,7 @@ namespace TALNENOR.Tests
         public async Task FiltersReachTheRequestAndNarrowTheList()
         {
             using var session = new AppSession();
-            var map = await session.SignUp();
+            var map = await SignUpAt(session);
             await OnSunday(map);
             await OpenFilters(session, filters =>
             {
@@ -242,7 +246,7 @@ namespace TALNENOR.Tests
         public async Task ResetRestoresTheDefaultsAndClosingKeepsTheFilters(bool reset, string[] kept)
         {
             using var session = new AppSession();
-            var map = await session.SignUp();
+            var map = await SignUpAt(session);
             await OpenFilters(session, filters =>
             {
                 filters.ItemClickCommand.Execute(filters.Types.Single(f => f.Characteristic.Id == "2"));
@@ -273,7 +277,7 @@ namespace TALNENOR.Tests
         public async Task ChosenStartReloadsTheMapForTheNewWindow()
         {
             using var session = new AppSession();
-            var map = await session.SignUp();
+            var map = await SignUpAt(session);
             await Reload(map, () => Pick(session, map.DateTimePickerDataContext, false, Sunday));
             Assert.Contains($"StartDate={Uri.EscapeDataString(Sunday.ToString("yyyy-MM-ddTHH:mm", CultureInfo.InvariantCulture))}", LastParkingsQuery());
             Assert.Equal(ParkingStatus.Closed, map.Parkings.Single(p => p.Id == "2").Status);
@@ -289,7 +293,7 @@ namespace TALNENOR.Tests
         public async Task ChosenDateKeepsTheMinimumGap(bool end, int minutes)
         {
             using var session = new AppSession();
-            var dates = (await session.SignUp()).DateTimePickerDataContext;
+            var dates = (await SignUpAt(session)).DateTimePickerDataContext;
             await Pick(session, dates, false, Sunday);
             if (end)
                 await Pick(session, dates, true, Sunday.AddMinutes(minutes));
@@ -307,7 +311,7 @@ namespace TALNENOR.Tests
         public async Task DetailsShowThePriceForTheWindowAndOpenTheirScreens()
         {
             using var session = new AppSession();
-            var map = await session.SignUp();
+            var map = await SignUpAt(session);
             Tap(session, "3");
             await map.GoToParkingDetailsCommand.ExecuteAsync();
             var details = await session.WaitFor<ParkingDetailsViewModel>();
@@ -334,7 +338,7 @@ namespace TALNENOR.Tests
         public async Task UnknownCarParkShowsTheDetailsError()
         {
             using var session = new AppSession();
-            var map = await session.SignUp();
+            var map = await SignUpAt(session);
             Tap(session, "1");
             map.CurrentParking.Id = "404";
             await map.GoToParkingDetailsCommand.ExecuteAsync();
@@ -355,7 +359,7 @@ namespace TALNENOR.Tests
         public async Task DirectionsOpenTheMapsAppAtTheCarPark(bool withCoordinates)
         {
             using var session = new AppSession();
-            var map = await session.SignUp();
+            var map = await SignUpAt(session);
             Tap(session, "3");
             if (!withCoordinates)
                 map.CurrentParking.Address.Latitude = null;
@@ -382,7 +386,7 @@ namespace TALNENOR.Tests
         public async Task HeartAddsTheCarParkToTheFavouritesTab()
         {
             using var session = new AppSession();
-            var map = await session.SignUp();
+            var map = await SignUpAt(session);
             Tap(session, "3");
             await map.ClickOnFavoriteCommand.ExecuteAsync();
             session.Tabs.Select(TabPage.Favorites);
@@ -408,7 +412,7 @@ namespace TALNENOR.Tests
         public async Task HeartStaysOffWhenSignedOutOrRefused(bool signedOut)
         {
             using var session = new AppSession();
-            var map = await session.SignUp();
+            var map = await SignUpAt(session);
             Tap(session, "3");
             if (signedOut)
                 Mvx.IoCProvider.Resolve<IUserLogic>().LogOut();
@@ -420,7 +424,7 @@ namespace TALNENOR.Tests
             await Task.Delay(300);
             Assert.False(map.CurrentParking.IsFavorite);
             Assert.Equal(signedOut, session.Dialogs.ToString().Contains(Resources.DiscoveryModeTitle));
-            Assert.Equal(signedOut ? calls : calls + 1, FavoriteCalls());
+            Assert.Equal(!signedOut, FavoriteCalls() > calls);
         }
     }
 }

@@ -198,7 +198,8 @@ namespace TALNENOR.Tests
             using (var session = new AppSession())
             {
                 var login = await OpenLogin(session);
-                await login.ForgotPasswordCommand.ExecuteAsync();
+                // Runs until the reset screen closes.
+                var forgotPassword = login.ForgotPasswordCommand.ExecuteAsync();
                 var reset = await session.WaitFor<ResetPasswordViewModel>();
                 reset.EmailText.TextFieldValue = "claire@example";
                 await reset.ResetPasswordCommand.ExecuteAsync();
@@ -206,7 +207,9 @@ namespace TALNENOR.Tests
                 Assert.Same(reset, session.Top);
                 reset.EmailText.TextFieldValue = email;
                 await reset.ResetPasswordCommand.ExecuteAsync();
-                await session.WaitFor<LoginViewModel>(_ => session.Dialogs.ToString().Contains(Resources.Toast_ResetPassword_Ok));
+                await forgotPassword.WaitAsync(TimeSpan.FromSeconds(15));
+                await session.WaitFor<LoginViewModel>();
+                Assert.Contains(Resources.Toast_ResetPassword_Ok, session.Dialogs.ToString());
             }
         }
 

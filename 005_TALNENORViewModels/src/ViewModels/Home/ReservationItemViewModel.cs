@@ -29,7 +29,7 @@ namespace TALNENOR.ViewModels.ViewModels.Home
 
         public bool IsChecked { get => isChecked; set => SetProperty(ref isChecked, value); }
         /// <summary>
-        /// A booking counts as in progress only while its status is Confirmed.
+        /// A booking counts as in progress only while its status is InProgress.
         /// </summary>
         public bool IsBookingInProgress => Model != null && Model.Status == BookingStatus.InProgress;
         public bool IsToComeUpBooking => Model != null && Model.Status == BookingStatus.ToComeUp;

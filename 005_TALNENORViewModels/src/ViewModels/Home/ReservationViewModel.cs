@@ -456,7 +456,7 @@ namespace TALNENOR.ViewModels.ViewModels.Home
                 // subscribers.
                 Mvx.IoCProvider.Resolve<IMvxMessenger>().Publish(new BookingDoneMessage(this));
             }
-            // The tab follows the tapped booking. An Ending status shows the passed list, and any
+            // The tab follows the tapped booking. A Terminated status shows the passed list, and any
             // other status shows the to-come-up list.
             IsPassedBooking = bookingPreview.Model.Status == BookingStatus.Terminated;
         }
