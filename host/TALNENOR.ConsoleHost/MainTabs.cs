@@ -1,4 +1,5 @@
 using MvvmCross;
+using MvvmCross.Navigation;
 using MvvmCross.Plugin.Messenger;
 using MvvmCross.ViewModels;
 using MvvmCross.WeakSubscription;
@@ -18,13 +19,15 @@ namespace TALNENOR.ConsoleHost
     /// <summary>
     /// The main screen's tab bar as the Android MainActivity and its tab fragments build it: the four
     /// tab view models live with the main screen, a tab loads when it shows, and the view joints of
-    /// the map and bookings tabs (booking and extend layers, camera, pins) are done here.
+    /// the map and bookings tabs (booking and extend layers, camera, pins) and the closing of the
+    /// booking bottom sheet are done here.
     /// </summary>
     public class MainTabs
     {
         private readonly List<IDisposable> subscriptions = new List<IDisposable>();
         private readonly bool[] loaded = new bool[4];
         private MvxSubscriptionToken tabToken;
+        private MvxSubscriptionToken bottomSheetToken;
 
         public IMvxViewModel[] ViewModels { get; } =
         {
@@ -50,6 +53,9 @@ namespace TALNENOR.ConsoleHost
                 if (m.DestinationPage != TabPage.Map)
                     Select(m.DestinationPage);
             });
+            // The booking screen is the main screen's bottom sheet: it closes when it asks to.
+            bottomSheetToken = Mvx.IoCProvider.Resolve<IMvxMessenger>().Subscribe<CloseBottomSheetMessage>(m =>
+                Mvx.IoCProvider.Resolve<IMvxNavigationService>().Close((IMvxViewModel)m.Sender));
             subscriptions.Add(Map.WeakSubscribe(OnMapPropertyChanged));
             subscriptions.Add(Reservation.WeakSubscribe(OnReservationPropertyChanged));
             foreach (var viewModel in ViewModels)
@@ -139,6 +145,7 @@ namespace TALNENOR.ConsoleHost
         public void Close()
         {
             tabToken?.Dispose();
+            bottomSheetToken?.Dispose();
             subscriptions.ForEach(s => s.Dispose());
             foreach (var viewModel in ViewModels)
             {

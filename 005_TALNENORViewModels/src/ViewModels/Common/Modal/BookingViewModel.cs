@@ -449,14 +449,14 @@ namespace TALNENOR.ViewModels.ViewModels.Common.Modal
             if (Url.ToLowerInvariant().Contains(ErrorHash))
             {
                 IsWebViewVisible = false;
-                await NavigationService.Close(this);
+                Mvx.IoCProvider.Resolve<IMvxMessenger>().Publish(new CloseBottomSheetMessage(this));
                 DialogHelper.ShowErrorToast(Resources.Error_Booking_During_Transaction);
             }
 
             if (Url.ToLowerInvariant().Contains(CancelHash))
             {
                 IsWebViewVisible = false;
-                await NavigationService.Close(this);
+                Mvx.IoCProvider.Resolve<IMvxMessenger>().Publish(new CloseBottomSheetMessage(this));     
             }
         }
 
@@ -561,7 +561,7 @@ namespace TALNENOR.ViewModels.ViewModels.Common.Modal
 
         private void BackCommandExecute()
         {
-            NavigationService.Close(this);
+            Mvx.IoCProvider.Resolve<IMvxMessenger>().Publish(new CloseBottomSheetMessage(this));
         }
 
         private async Task ChangeCarCommandExecute()
