@@ -2,6 +2,7 @@ using Acr.UserDialogs;
 using MvvmCross.Navigation;
 using MvvmCross.ViewModels;
 using System;
+using System.Collections.Generic;
 using System.Diagnostics;
 using System.IO;
 using System.Linq;
@@ -72,6 +73,12 @@ namespace TALNENOR.Tests
         /// What the server has written to its output so far.
         /// </summary>
         public string Output { get { lock (output) return output.ToString(); } }
+
+        /// <summary>
+        /// The requests the server has logged whose line holds that route.
+        /// </summary>
+        public IEnumerable<string> Requests(string route) =>
+            Output.Split('\n').Where(l => l.Contains("Request starting") && l.Contains(route));
 
         public void Dispose()
         {

@@ -56,7 +56,7 @@ namespace TALNENOR.Tests
                     booked.Parking.Id, booked.StationId, booked.Id, 0, 0, booked.CalendarPower, 0).GetAwaiter().GetResult();
         }
 
-        private int CheckoutPosts() => server.Output.Split('\n').Count(l => l.Contains("Request starting") && l.Contains("POST") && l.Contains("/checkouts"));
+        private int CheckoutPosts() => server.Requests("/checkouts").Count(l => l.Contains("POST"));
 
         /// <summary>
         /// Signs up; then a car and a booking of car park 1 from now for an hour, paid on the payment

@@ -37,11 +37,9 @@ namespace TALNENOR.Tests
         /// </summary>
         private static readonly DateTime Sunday = DateTime.Today.AddDays(21 + (7 - (int)DateTime.Today.DayOfWeek) % 7).AddHours(10);
 
-        private int FavoriteCalls() =>
-            server.Output.Split('\n').Count(l => l.Contains("Request starting") && l.Contains("/favorites"));
+        private int FavoriteCalls() => server.Requests("/favorites").Count();
 
-        private string LastParkingsQuery() =>
-            server.Output.Split('\n').Last(l => l.Contains("Request starting") && l.Contains("/api/parkings?"));
+        private string LastParkingsQuery() => server.Requests("/api/parkings?").Last();
 
         /// <summary>
         /// Runs the action and waits until the map holds a new list of car parks.

@@ -38,7 +38,7 @@ namespace TALNENOR.Tests
         /// <summary>
         /// How many requests to that route the server has logged.
         /// </summary>
-        private int Calls(string route) => server.Output.Split('\n').Count(l => l.Contains("Request starting") && l.Contains(route));
+        private int Calls(string route) => server.Requests(route).Count();
 
         private static async Task<WelcomeScreenViewModel> StartToWelcome(AppSession session)
         {
