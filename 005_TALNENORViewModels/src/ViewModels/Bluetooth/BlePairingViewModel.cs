@@ -237,7 +237,7 @@ namespace TALNENOR.ViewModels.ViewModels.Bluetooth
 
             if (Mvx.IoCProvider.TryResolve(out IUserCarLogic userCarLogic))
             {
-                // Only T2 and TE preselect a plug label. Other plug types leave both labels
+                // Only Type2 and TypeE preselect a plug label. Other plug types leave both labels
                 // hidden.
                 switch ((await userCarLogic.GetLastCarUsed()).PlugType)
                 {

@@ -442,7 +442,7 @@ namespace TALNENOR.ViewModels.ViewModels.Onboarding
                     this.HoursLabel = String.Format(Resources.Booking_Cell_Hours, startDateTime.ToString("t"), endDateTime.ToString("t"));
                 }
 
-                // The timer targets the next state change: the start for an Upcoming booking, the
+                // The timer targets the next state change: the start for a ToComeUp booking, the
                 // end for an InProgress one. Any other status, or an unparsable date, clears the
                 // booking.
                 if (((this.CurrentBooking.Status == BookingStatus.ToComeUp) && DateHelper.TryParseDateTimeLocalKind(this.CurrentBooking.StartDate, out DateTime triggerDate)) ||
