@@ -12,7 +12,8 @@
 //            004 refused (bad data, not authenticated, booking over)
 // After a plug choice T or E the station reports "000U", then simulates the user plugging after PlugDelay ("000P"),
 // unplugging after UnplugDelay ("000U") and closes the session after CheckoutDelay (event 010): the session becomes a
-// charge record (energy = allocated power x time plugged).
+// charge record (energy = allocated power x time plugged), one a booking: a new session for a booking that the station
+// holds goes on in its record.
 // Settings: TALNENOR_BLE_STATION (the station's address or full advertised name; unset: no station in range),
 // TALNENOR_BLE_PLUG_DELAY_MS, TALNENOR_BLE_UNPLUG_DELAY_MS (negative: never unplugs), TALNENOR_BLE_CHECKOUT_DELAY_MS,
 // TALNENOR_BLE_STATION_RECORDS (count of earlier sessions the station remembers); or the statics below.
@@ -195,6 +196,11 @@ namespace Plugin.BluetoothLE
                 };
                 if (minMax.Length == 8 && minMax.Substring(0, 4).Any(char.IsDigit) && minMax.Substring(4).Any(char.IsDigit))
                     session.MinMax = minMax.Substring(4) + minMax.Substring(0, 4);
+                lock (Records)
+                {
+                    var earlier = Records.FirstOrDefault(r => r.BookingId == bid);
+                    if (earlier != null && Records.Remove(earlier)) session.GoOn(earlier);
+                }
             }
             authenticated = true;
             return true;
@@ -219,7 +225,7 @@ namespace Plugin.BluetoothLE
             Event(PlugStatus, PlugStatusResult, Unplugged);
             s.Timer = Post(PlugDelay, () =>
             {
-                s.PluggedAt = DateTime.Now;
+                (s.PluggedAt, s.UnpluggedAt) = (DateTime.Now, null);
                 Event(PlugStatus, PlugStatusResult, Plugged);
                 if (UnplugDelay < TimeSpan.Zero) return;
                 s.Timer = Post(UnplugDelay, () =>
@@ -291,11 +297,22 @@ namespace Plugin.BluetoothLE
             }
 
             public string BookingId, WalletIp, StartBookingDate, EndBookingDate, Calendar, MinMax, Plug;
-            public double PowerKw;
-            public DateTime? PluggedAt, UnpluggedAt;
+            public double PowerKw, EarlierWh;
+            public DateTime? PluggedAt, UnpluggedAt, FirstPluggedAt;
             public IDisposable Timer;
 
             static string Date(DateTime? d) => d?.ToString(DateFormat) ?? new string('_', 10);
+
+            static DateTime? Parse(string d) =>
+                DateTime.TryParseExact(d, DateFormat, CultureInfo.InvariantCulture, DateTimeStyles.None, out var t) ? t : null;
+
+            /// <summary>Goes on from an earlier record of the booking: its first plug, last unplug and energy stay.</summary>
+            public void GoOn(ChargeRecord record)
+            {
+                FirstPluggedAt = Parse(record.StartEffectivChargeDate);
+                UnpluggedAt = Parse(record.EndEffectivChargeDate);
+                EarlierWh = long.TryParse(record.CharginPower?.Replace("_", ""), out var wh) ? wh : 0;
+            }
 
             public ChargeRecord ToRecord()
             {
@@ -304,10 +321,10 @@ namespace Plugin.BluetoothLE
                 {
                     BookingId = BookingId, WalletIp = WalletIp ?? Pad("", 15),
                     StartBookingDate = StartBookingDate ?? Pad("", 10), EndBookingDate = EndBookingDate ?? Pad("", 10),
-                    StartEffectivChargeDate = Date(PluggedAt), EndEffectivChargeDate = Date(UnpluggedAt),
-                    StartUnplugDate = Date(PluggedAt), EndUnplugDate = Date(UnpluggedAt),
+                    StartEffectivChargeDate = Date(FirstPluggedAt ?? PluggedAt), EndEffectivChargeDate = Date(UnpluggedAt),
+                    StartUnplugDate = Date(FirstPluggedAt ?? PluggedAt), EndUnplugDate = Date(UnpluggedAt),
                     PowerCalendarHours = Calendar ?? Pad("", 24), MinMaxPower = MinMax,
-                    CharginPower = Pad(((long)Math.Round(PowerKw * hours * 1000)).ToString(CultureInfo.InvariantCulture), 6)
+                    CharginPower = Pad(((long)Math.Round(EarlierWh + PowerKw * hours * 1000)).ToString(CultureInfo.InvariantCulture), 6)
                 };
             }
         }

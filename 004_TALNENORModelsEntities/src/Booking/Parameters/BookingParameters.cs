@@ -1,8 +1,9 @@
 namespace TALNENOR.Models.Entities.Booking.Parameters
 {
     /// <summary>
-    /// Query of the bookings list, sent under the property names: the order status and the page,
-    /// from StartIndex (included) to EndIndex (excluded). A new instance is on the first page.
+    /// Query of the bookings list, sent under the property names: the order status and the items
+    /// from StartIndex (included) to EndIndex (excluded). A new instance is on the first page; each
+    /// next page adds to the items asked, from the first one, since the answer replaces the list.
     /// </summary>
     public class BookingParameters
     {
@@ -28,13 +29,11 @@ namespace TALNENOR.Models.Entities.Booking.Parameters
         /// </summary>
         public void ResetIndexes()
         {
-            StartIndex = -pageSize;
             EndIndex = 0;
         }
 
         public void GoToNextIndexes()
         {
-            StartIndex += pageSize;
             EndIndex += pageSize;
         }
     }

@@ -159,10 +159,12 @@ namespace TALNENOR.ViewModels.ViewModels.Home
 
         private async void DateTimePickerDataContextPropertyChanged(object sender, PropertyChangedEventArgs e)
         {
-            // The picker raises PropertyChanged for every property. Only a change to the start or
-            // end of the window triggers a reload.
-            if (oldStartDateTime != DateTimePickerDataContext.DateFilterStart
-                || oldEndDateTime != DateTimePickerDataContext.DateFilterEnd)
+            // The picker raises PropertyChanged for every property. Only its DateChanged notice,
+            // once both ends are set, with a change to the start or end of the window triggers a
+            // reload.
+            if (e.PropertyName == nameof(DateTimePickerDataContext.DateChanged)
+                && (oldStartDateTime != DateTimePickerDataContext.DateFilterStart
+                    || oldEndDateTime != DateTimePickerDataContext.DateFilterEnd))
             {
                 using (StartBusyContext())
                 {
