@@ -8,6 +8,7 @@ using MvvmCross.Presenters;
 using MvvmCross.ViewModels;
 using TALNENOR.Interop.Handlers;
 using TALNENOR.Models.Constants;
+using System.Globalization;
 using System.Threading.Tasks;
 
 namespace TALNENOR.ConsoleHost
@@ -20,6 +21,9 @@ namespace TALNENOR.ConsoleHost
     {
         public static MvxNavigationService Initialize(IMvxViewPresenter presenter)
         {
+            // The app runs under the phone's culture, French, as its texts and number parsing expect.
+            CultureInfo.DefaultThreadCurrentCulture = CultureInfo.DefaultThreadCurrentUICulture = CultureInfo.CurrentCulture =
+                CultureInfo.CurrentUICulture = CultureInfo.GetCultureInfo("fr-FR");
             Mvx.IoCProvider = new MvxIoCProvider();
             var navigationService = new MvxNavigationService();
             Mvx.IoCProvider.RegisterSingleton<IMvxNavigationService>(navigationService);
