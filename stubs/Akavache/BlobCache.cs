@@ -16,10 +16,7 @@ namespace Akavache
     {
         IObservable<Unit> Insert(string key, byte[] data);
         IObservable<byte[]> Get(string key);
-        IObservable<IEnumerable<string>> GetAllKeys();
         IObservable<Unit> Invalidate(string key);
-        IObservable<Unit> InvalidateAll();
-        IObservable<Unit> Flush();
     }
 
     public static class BlobCache
@@ -100,33 +97,12 @@ namespace Akavache
             }
         });
 
-        public IObservable<IEnumerable<string>> GetAllKeys() => Run(() =>
-        {
-            lock (gate)
-            {
-                if (!Directory.Exists(Folder)) return (IEnumerable<string>)new List<string>();
-                return Directory.GetFiles(Folder).Select(Path.GetFileName).Where(n => !n.EndsWith(".tmp"))
-                    .Select(Uri.UnescapeDataString).ToList();
-            }
-        });
-
         public IObservable<Unit> Invalidate(string key) => Run(() =>
         {
             var path = PathOf(key);
             lock (gate) File.Delete(path);
             return Unit.Default;
         });
-
-        public IObservable<Unit> InvalidateAll() => Run(() =>
-        {
-            lock (gate)
-                if (Directory.Exists(Folder))
-                    foreach (var file in Directory.GetFiles(Folder)) File.Delete(file);
-            return Unit.Default;
-        });
-
-        // Every write reaches the disk before Insert returns, so there is nothing left to flush.
-        public IObservable<Unit> Flush() => Observable.Return(Unit.Default);
     }
 
     /// <summary>Objects stored as JSON text under their key.</summary>

@@ -121,10 +121,10 @@ namespace ParkingApi
 
         /// <summary>
         /// Loading the payment page pays the booking with a new card saved on the profile (last
-        /// digits from the card query, 4242 by default), or cancels it; answers the path to
-        /// redirect to, which contains "success", "cancel" or "error" as the app checks.
+        /// digits from the card's id), or cancels it; answers the path to redirect to, which
+        /// contains "success", "cancel" or "error" as the app checks.
         /// </summary>
-        public string PaymentPage(string token, bool cancel, string card)
+        public string PaymentPage(string token, bool cancel)
         {
             lock (gate)
             {
@@ -143,8 +143,8 @@ namespace ParkingApi
                     booking.Cancelled = true;
                     return "/payment/error" + query;
                 }
-                string digits = new string((card ?? "").Where(char.IsDigit).ToArray());
-                var way = new PaymentWay { Id = NewId(), Name = "Carte **** " + (digits.Length >= 4 ? digits[^4..] : "4242") };
+                string id = NewId();
+                var way = new PaymentWay { Id = id, Name = "Carte **** " + id.PadLeft(4, '0')[^4..] };
                 var profile = Profile(booking.Uid);
                 profile.PaymentWays ??= new List<PaymentWay>();
                 profile.PaymentWays.Add(way);

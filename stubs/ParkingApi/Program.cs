@@ -104,7 +104,7 @@ api.MapPost("/user/{uid}/deletion_token", (HttpRequest req, string uid) =>
     return Http.Done("A confirmation mail has been sent");
 });
 // Declared with DELETE in IUserOwnerService although it reads: answers the profile, deletes nothing.
-api.MapDelete("/user/{uid}/ownerinfo", (string uid) => Http.Json(store.Profile(uid)));
+api.MapDelete("/user/{uid}/ownerinfo", (HttpRequest req, string uid) => Http.Json(store.Profile(store.Authorize(req, uid))));
 
 // Cars (ICarService).
 api.MapGet("/user/{uid}/cars", (HttpRequest req, string uid) => Http.Json(store.Cars(store.Authorize(req, uid))));
@@ -169,16 +169,15 @@ api.MapPost("/user/{uid}/bookings/{bookingId}/issues", async (HttpRequest req, s
     return Http.Done("Issue reported");
 });
 
-// Payment page of initbooking's redirectURL: ?cancel=1 cancels, ?card=NNNN gives the card's digits.
+// Payment page of initbooking's redirectURL: ?cancel=1 cancels.
 app.MapGet("/payment/{token}", (HttpRequest req, string token) =>
-    Results.Redirect($"{req.Scheme}://{req.Host}" + store.PaymentPage(token, Http.Query(req, "cancel") is "1" or "true", Http.Query(req, "card"))));
+    Results.Redirect($"{req.Scheme}://{req.Host}" + store.PaymentPage(token, Http.Query(req, "cancel") is "1" or "true")));
 foreach (string outcome in new[] { "success", "cancel", "error" })
 {
     app.MapGet("/payment/" + outcome, () => Results.Content($"<html><body><p>Payment: {outcome}</p></body></html>", "text/html"));
 }
 
 // The caller's address as plain text, like the public address service PublicIPFetcher calls.
-app.MapGet("/", PublicAddress);
 app.MapGet("/ip", PublicAddress);
 
 app.MapFallback(() => Http.Done("No such route", 404));

@@ -10,7 +10,6 @@ namespace TALNENOR.Models.Enum
         Petrol,
         Diesel,
         E85,
-        LPG,
-        NaturalGaz
+        LPG
     }
 }

@@ -5,8 +5,8 @@ namespace TALNENOR.Models.Enum
     /// </summary>
     public enum PlugType
     {
-        Type1,
-        Type2,
+        // Zero, the value of a missing or unknown plug, names no plug.
+        Type2 = 1,
         TypeE
     }
 }

@@ -8,9 +8,6 @@ namespace TALNENOR.Models.Enum.Bluetooth
         Ok = 0,
         BadToken = 1,
         // Data "000P" when plugged, "000U" when unplugged.
-        PlugStatus = 2,
-        UnknownInstruction = 3,
-        // Bad data, not authenticated or booking over.
-        Refused = 4
+        PlugStatus = 2
     }
 }

@@ -3,6 +3,7 @@ using System.Threading.Tasks;
 using MvvmCross;
 using MvvmCross.Commands;
 using MvvmCross.Plugin.Messenger;
+using TALNENOR.Logic;
 using TALNENOR.Models.Messages;
 using TALNENOR.ViewModels.Helpers;
 using Xamarin.Essentials;

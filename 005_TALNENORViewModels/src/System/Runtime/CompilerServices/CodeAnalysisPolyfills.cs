@@ -6,7 +6,6 @@ namespace System.Runtime.CompilerServices
 	[Microsoft.CodeAnalysis.EmbeddedAttribute]
 	internal sealed partial class NullableContextAttribute : Attribute
 	{
-		public readonly byte Flag;
 		/// <summary>
 		/// Stored in Flag, which comes from the other partial declaration of this class.
 		/// </summary>
@@ -21,7 +20,6 @@ namespace System.Runtime.CompilerServices
 	[Microsoft.CodeAnalysis.EmbeddedAttribute]
 	internal sealed partial class NullableAttribute : Attribute
 	{
-		public readonly byte[] NullableFlags;
 		/// <summary>
 		/// A single flag is wrapped in an array so NullableFlags always holds an array.
 		/// </summary>

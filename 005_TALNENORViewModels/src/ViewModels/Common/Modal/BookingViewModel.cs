@@ -492,7 +492,7 @@ namespace TALNENOR.ViewModels.ViewModels.Common.Modal
                     };
 
                     var initBookingResponse = await this.userLogic.InitBooking(
-                        DateHelper.ToLocalDateString(DateTimePickerDataContext.DateFilterStart), paramBooking);
+                        DateHelper.ToLocalDateString(DateTimePickerDataContext.DateFilterEnd), paramBooking);
                     if (initBookingResponse.IsSuccess)
                     {
                         bookingId = initBookingResponse.Results.Message.BookingId;
@@ -524,7 +524,7 @@ namespace TALNENOR.ViewModels.ViewModels.Common.Modal
                         PaymentWay = new PaymentWay()
                     };
 
-                    var bookingResponse = await this.userLogic.InitBooking(DateHelper.ToLocalDateString(DateTimePickerDataContext.DateFilterStart), newPaymentWay);
+                    var bookingResponse = await this.userLogic.InitBooking(DateHelper.ToLocalDateString(DateTimePickerDataContext.DateFilterEnd), newPaymentWay);
                     
                     if (bookingResponse.IsSuccess)
                     {
