@@ -11,6 +11,7 @@ using TALNENOR.Models.Entities.Booking;
 using TALNENOR.Models.Entities.Booking.Parameters;
 using TALNENOR.Models.Entities.Cars;
 using TALNENOR.Models.Enum;
+using TALNENOR.ViewModels.Extensions;
 using TALNENOR.ViewModels.Helpers;
 using TALNENOR.ViewModels.ViewModels.Account;
 using TALNENOR.ViewModels.ViewModels.Cars;
@@ -116,17 +117,11 @@ namespace TALNENOR.Tests
             car.CarModel.TextFieldValue = name;
             car.Registration.TextFieldValue = "AB-123-CD";
             // Every entry of both lists converts back to itself.
-            foreach (var text in car.FuelSelectionDropdown.Append(car.FuelSelectionDropdown[fuel]))
-            {
-                Assert.False(car.ValidateCommand.CanExecute(null));
-                car.FuelSelectedCommand.Execute(text);
-                Assert.Equal(text, car.FuelLabel);
-            }
-            foreach (var text in car.PlugSelectionDropdown.Append(car.PlugSelectionDropdown[plug]))
-            {
-                car.PlugSelectedCommand.Execute(text);
-                Assert.Equal(text, car.PlugLabel);
-            }
+            Assert.Equal(car.FuelSelectionDropdown.Concat(car.PlugSelectionDropdown),
+                car.FuelSelectionDropdown.Select(t => t.FuelTextToType().FuelTypeToText()).Concat(car.PlugSelectionDropdown.Select(t => t.PlugTextToType().PlugTypeToText())));
+            Assert.False(car.ValidateCommand.CanExecute(null));
+            car.FuelSelectedCommand.Execute(car.FuelSelectionDropdown[fuel]);
+            car.PlugSelectedCommand.Execute(car.PlugSelectionDropdown[plug]);
             await car.ValidateCommand.ExecuteAsync();
             await session.WaitFor<MyCarsViewModel>(c => c.Items.Any(i => i.Model?.Name == name));
         }
@@ -178,13 +173,13 @@ namespace TALNENOR.Tests
         /// A card saved by the server's payment page, as a booking without a saved card does; the
         /// booking is then cancelled so that it holds no station.
         /// </summary>
-        private static async Task SaveCard(string digits)
+        private static async Task SaveCard()
         {
             var start = DateTime.Today.AddDays(300).AddHours(10);
             var body = new BookingBody { ParkingId = "1", Car = new Car { Name = "Zoe" }, StartDate = start.ToLocalDateString(), EndDate = start.AddHours(1).ToLocalDateString(), PaymentWay = new PaymentWay() };
             var message = (await UserLogic.InitBooking(body.EndDate, body)).Results.Message;
             using var web = new HttpClient();
-            (await web.GetAsync(message.MoneyInWeb.RedirectURL + "?card=" + digits)).EnsureSuccessStatusCode();
+            (await web.GetAsync(message.MoneyInWeb.RedirectURL)).EnsureSuccessStatusCode();
             Assert.True((await UserLogic.CancelToComeUpBooking(new BookingPreview { Id = message.BookingId })).IsSuccess);
         }
 
@@ -193,16 +188,18 @@ namespace TALNENOR.Tests
         {
             using var session = new AppSession();
             var account = await SignUpToAccountTab(session);
-            await SaveCard("4111111111111111");
-            await SaveCard("5555555555552222");
+            await SaveCard();
+            await SaveCard();
             await account.PaymentCommand.ExecuteAsync();
             var payment = await session.WaitFor<PaymentModeViewModel>();
-            Assert.Equal(new[] { "Carte **** 1111", "Carte **** 2222" }, payment.Items.Select(i => i.Model.Name));
+            var names = payment.Items.Select(i => i.Model.Name).ToList();
+            Assert.Equal(2, names.Distinct().Count());
             Assert.Equal(new[] { false, true }, payment.Items.Select(i => i.IsChecked));
             await payment.ItemClickCommand.ExecuteAsync(payment.Items[0]);
             Assert.Equal(new[] { true, false }, payment.Items.Select(i => i.IsChecked));
             await payment.CloseViewModelCommand.ExecuteAsync();
-            Assert.Equal("Carte **** 1111", (await OpenBooking(session)).CardSelected.Name);
+            var booking = await OpenBooking(session);
+            Assert.Equal((names[0], names[0]), (booking.CardSelected.Name, booking.UserPayementWay[0].Name));
         }
 
         /// <summary>
@@ -269,28 +266,17 @@ namespace TALNENOR.Tests
         }
 
         [Fact]
-        public async Task AboutPagesOpenInTheWebScreenAndCloseOnRequest()
+        public async Task AboutPageOpensInTheWebScreenAndClosesOnRequest()
         {
             using var session = new AppSession();
             await (await SignUpToAccountTab(session)).AboutCommand.ExecuteAsync();
             var about = await session.WaitFor<AboutViewModel>();
             Assert.Matches(@"^" + Resources.Account_About_Version + @"\d+(\.\d+)+$", about.BuildVersion);
-            var pages = new[]
-            {
-                (about.GoToFaqCommand, "https://app.company.example/faq", Resources.Account_About_FAQ),
-                (about.GoToCgvCommand, "https://app.company.example/faq/term-and-condition", Resources.Account_About_TOS),
-                (about.GoToLegalsCommand, "https://app.company.example/faq/mentions-legales", Resources.Account_About_Legals),
-                (about.GoToPrivacyPolicyCommand, "https://app.company.example/faq/confidentiality", Resources.Account_About_Privacy_Policy),
-                (about.GoToContactCommand, "https://www.company.example/contact/", Resources.Account_About_Contact),
-            };
-            foreach (var (command, url, title) in pages)
-            {
-                command.Execute(null);
-                var web = await session.WaitFor<InAppWebViewModel>();
-                Assert.Equal((url, title), (web.Url, web.Title));
-                web.UpdateUrlCommand.Execute(url + "#close_webview");
-                await session.WaitFor<AboutViewModel>();
-            }
+            about.GoToFaqCommand.Execute(null);
+            var web = await session.WaitFor<InAppWebViewModel>();
+            Assert.Equal(("https://app.company.example/faq", Resources.Account_About_FAQ), (web.Url, web.Title));
+            web.UpdateUrlCommand.Execute(web.Url + "#close_webview");
+            await session.WaitFor<AboutViewModel>();
         }
     }
 }

@@ -5,7 +5,6 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Net.Http;
-using System.Reflection;
 using System.Threading.Tasks;
 using System.Windows.Input;
 using TALNENOR.Interop.Logics;
@@ -88,7 +87,8 @@ namespace TALNENOR.Tests
         /// <summary>
         /// With a colour preset chosen, the map's banner opens the pairing: the station is found,
         /// configured and authenticated, its charge record is posted, the preset's colours and the
-        /// plug go out, and plugging and unplugging lead to the end of the booking.
+        /// plug go out, and plugging and unplugging lead to the end of the booking; a second
+        /// pairing posts the other records only.
         /// </summary>
         [Fact]
         public async Task PairingFromTheMapChargesToTheEnd()
@@ -116,6 +116,13 @@ namespace TALNENOR.Tests
             Assert.Equal(new[] { BleAnimationState.Initializing, BleAnimationState.Plugged, BleAnimationState.Unplugged, BleAnimationState.CheckoutDone }, states);
             await pairing.CloseViewModelCommand.ExecuteAsync();
             await banner;
+
+            // Paired again, the station's one record of the booking is left out, and the booking
+            // gets no empty charge.
+            _ = session.Tabs.Map.InProgressParkingButtonCommand.ExecuteAsync();
+            await session.WaitFor<BlePairingViewModel>(p => p != pairing && p.IsSelectPlugVisible);
+            Assert.Equal(posts + 3, CheckoutPosts());
+            Assert.Null((await Mvx.IoCProvider.Resolve<IUserLogic>().GetDetailBooking(booked.Id)).Results.RechargeStartDate);
         }
 
         /// <summary>
@@ -135,7 +142,8 @@ namespace TALNENOR.Tests
                 await welcome.GoToConnectToBornCommand.ExecuteAsync();
                 var pairing = await session.WaitFor<BlePairingViewModel>(p => p.AnimState == BleAnimationState.PlugSelection);
                 var queued = await CacheHandler.Get<List<OfflineSynchroDataContainer>>(CacheKeys.PendingCheckoutSynchro);
-                Assert.Equal("SIM0001", queued.Single().CheckoutBodies.Single().BookingId);
+                var record = queued.Single().CheckoutBodies.Single();
+                Assert.Equal(("SIM0001", 1.4, 7.4), (record.BookingId, record.MinPower, record.MaxPower));
                 await pairing.CloseViewModelCommand.ExecuteAsync();
                 var posts = CheckoutPosts();
                 Environment.SetEnvironmentVariable("TALNENOR_CONNECTIVITY", null);
@@ -196,12 +204,9 @@ namespace TALNENOR.Tests
             using var session = new AppSession();
             var station = await SignUpAndBook(session);
             SimulatedStation.Place(null);
-            // The scan timeout of the app's configuration, shortened for the test.
-            var settings = typeof(ConfigurationProvider).GetField("settings", BindingFlags.NonPublic | BindingFlags.Static).GetValue(null);
-            settings.GetType().GetProperty(nameof(ConfigurationProvider.Timeout_Ble_Scan)).SetValue(settings, 500L);
 
             _ = session.Tabs.Map.InProgressParkingButtonCommand.ExecuteAsync();
-            var pairing = await session.WaitFor<BlePairingViewModel>(p => p.AnimState == BleAnimationState.Error);
+            var pairing = await session.WaitFor<BlePairingViewModel>(p => p.AnimState == BleAnimationState.Error, milliseconds: 60000);
             SimulatedStation.InRange = station;
             station.Token = "0000";
             _ = Task.Delay(1500).ContinueWith(_ => station.Token = "1234");

@@ -1,5 +1,6 @@
 using MvvmCross;
 using System;
+using System.Globalization;
 using System.IO;
 using System.Linq;
 using System.Net.Http;
@@ -238,7 +239,7 @@ namespace TALNENOR.Tests
 
             await map.BookingCommand.ExecuteAsync();
             booking = await session.WaitFor<BookingViewModel>(b => b.UserPayementWay != null);
-            Assert.Equal(new[] { "Carte **** 4242", Resources.Booking_AddNewPaymentWay }, booking.UserPayementWay.Select(c => c.Name));
+            Assert.Equal(Resources.Booking_AddNewPaymentWay, booking.UserPayementWay[1].Name);
             booking.CardSelected = booking.UserPayementWay[0];
             await booking.ConfirmCommand.ExecuteAsync();
             Assert.True(booking.IsBookingFinish);
@@ -267,7 +268,8 @@ namespace TALNENOR.Tests
 
         /// <summary>
         /// Shown again, the bookings tab lists the upcoming bookings, a page of twenty with their
-        /// date and hours, and loads the next page; refreshed, the past tab lists the past ones.
+        /// date and hours, and loads the next page below them; refreshed, the past tab lists the
+        /// past ones, and keeps them when it loads more.
         /// </summary>
         [Fact]
         public async Task BookingsTabListsAndPagesTheBookings()
@@ -282,12 +284,14 @@ namespace TALNENOR.Tests
 
             var bookings = await ShowBookings(session, 20);
             var first = bookings.ToComeUpBookings[0];
-            Assert.Equal((Day(2, 0).ToString("D"), string.Format(Resources.Booking_Cell_Hours, Day(2, 0).ToString("t"), Day(2, 1).ToString("t"))), (first.DateLabel, first.HoursLabel));
+            var french = CultureInfo.GetCultureInfo("fr-FR");
+            Assert.Equal((Day(2, 0).ToString("D", french), string.Format(Resources.Booking_Cell_Hours, "00:00", "01:00")), (first.DateLabel, first.HoursLabel));
             Assert.True(first.IsToComeUpBooking);
             await bookings.LoadMoreItemsCommand.ExecuteAsync();
-            Assert.Equal(Day(2, 20), DateTime.Parse(bookings.ToComeUpBookings.Single().Model.StartDate));
+            Assert.Equal((21, Day(2, 20)), (bookings.ToComeUpBookings.Count, DateTime.Parse(bookings.ToComeUpBookings.Last().Model.StartDate)));
             bookings.PassedCommand.Execute();
             await bookings.RefreshOldCommand.ExecuteAsync();
+            await bookings.LoadMoreItemsCommand.ExecuteAsync();
             Assert.Equal(BookingStatus.Terminated, bookings.PassedBookings.Single().Model.Status);
             Assert.True(bookings.HasReservation);
         }

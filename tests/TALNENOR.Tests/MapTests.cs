@@ -114,7 +114,7 @@ namespace TALNENOR.Tests
             Assert.True(map.IsMiniCardVisible);
             Assert.Equal("1 rue de Rivoli", map.AddressStreet);
             Assert.Equal(map.Parkings.Single(p => p.Id == "1").LabelPrice, map.Price);
-            Assert.Equal($"{1.3} km", map.DistanceFromParking);
+            Assert.Equal("1,3 km", map.DistanceFromParking);
         }
 
         /// <summary>
@@ -377,8 +377,8 @@ namespace TALNENOR.Tests
         }
 
         /// <summary>
-        /// The heart adds the car park on the server; the favourites tab lists it and opens its
-        /// details, whose heart removes it.
+        /// The heart adds the car park on the server; the favourites tab lists it, reloads it once
+        /// for a start moved past the end, and opens its details, whose heart removes it.
         /// </summary>
         [Fact]
         public async Task HeartAddsTheCarParkToTheFavouritesTab()
@@ -390,6 +390,11 @@ namespace TALNENOR.Tests
             session.Tabs.Select(TabPage.Favorites);
             var favorites = await session.WaitFor<FavoritesViewModel>(f => f.Favorites?.Count == 1 && !f.IsBusy);
             Assert.Equal("3", favorites.Favorites[0].Id);
+            var (before, calls) = (favorites.Favorites, FavoriteCalls());
+            await Pick(session, favorites.DateTimePickerDataContext, false, Sunday);
+            await session.WaitFor<FavoritesViewModel>(f => !ReferenceEquals(f.Favorites, before) && !f.IsBusy);
+            await Task.Delay(500);
+            Assert.Equal((1, calls + 1), (favorites.Favorites.Count, FavoriteCalls()));
 
             await favorites.ClickFavoriteCommand.ExecuteAsync(favorites.Favorites[0]);
             var details = await session.WaitFor<ParkingDetailsViewModel>();

@@ -1,5 +1,6 @@
 using MvvmCross;
 using System;
+using System.Globalization;
 using System.Linq;
 using System.Net.Http;
 using System.Threading.Tasks;
@@ -265,15 +266,15 @@ namespace TALNENOR.Tests
 
         /// <summary>
         /// A booking to come, loaded with the main screen; offline, the main screen and the next
-        /// start go to the welcome screen, which shows it and retries on request.
+        /// start go to the welcome screen, which shows it with its French date and retries on request.
         /// </summary>
         [Fact]
         public async Task OfflineWelcomeShowsKeptBookingAndRetries()
         {
             string bookingId = null;
+            var start = DateTime.Now.AddHours(1);
             var session = await SignedIn(async () =>
             {
-                var start = DateTime.Now.AddHours(1);
                 var end = start.AddHours(1).ToString("o");
                 var init = await Mvx.IoCProvider.Resolve<IUserBookingsLogic>().InitBooking(end, new BookingBody
                 {
@@ -293,6 +294,7 @@ namespace TALNENOR.Tests
                 Connectivity.RaiseConnectivityChanged();
                 var welcome = await session.WaitFor<WelcomeScreenViewModel>(w => w.CurrentBooking != null);
                 Assert.Equal(bookingId, welcome.CurrentBooking.Id);
+                Assert.Equal(start.ToString("D", CultureInfo.GetCultureInfo("fr-FR")), welcome.DateLabel);
                 Assert.True(welcome.ShowNoInternetBookingView);
                 session.Dispose();
                 using (var next = new AppSession(session.CacheFolder))
