@@ -251,6 +251,7 @@ namespace TALNENOR.Tests
             using var session = new AppSession();
             var account = await SignUpToAccountTab(session, "owner@example.com");
             await session.WaitFor<AccountViewModel>(a => a.IsUserOwner);
+            Assert.Equal("owner@example.com", (await Mvx.IoCProvider.Resolve<IUserLogic>().GetOwnerInfos()).Results.Email);
             var output = new StringWriter();
             var standardOutput = Console.Out;
             Console.SetOut(output);

@@ -86,9 +86,9 @@ namespace TALNENOR.Tests
 
         /// <summary>
         /// With a colour preset chosen, the map's banner opens the pairing: the station is found,
-        /// configured and authenticated, its charge record is posted, the preset's colours and the
-        /// plug go out, and plugging and unplugging lead to the end of the booking; a second
-        /// pairing posts the other records only.
+        /// configured and authenticated (max power 22 and min 3.7 as "_220__37"), its charge record
+        /// is posted, the preset's colours and the plug go out, and plugging and unplugging lead to
+        /// the end of the booking; a second pairing posts the other records only.
         /// </summary>
         [Fact]
         public async Task PairingFromTheMapChargesToTheEnd()
@@ -107,6 +107,7 @@ namespace TALNENOR.Tests
 
             var banner = session.Tabs.Map.InProgressParkingButtonCommand.ExecuteAsync();
             var pairing = await session.WaitFor<BlePairingViewModel>(p => p.IsSelectPlugVisible);
+            Assert.Contains("\"minMaxPower\":\"_220__37\"", pairing.Log);
             Assert.Equal("FF5E00FFD20000", station.Colors);
             Assert.Equal(posts + 1, CheckoutPosts());
             var states = new List<BleAnimationState>();

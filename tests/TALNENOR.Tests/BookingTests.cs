@@ -267,9 +267,10 @@ namespace TALNENOR.Tests
         }
 
         /// <summary>
-        /// Shown again, the bookings tab lists the upcoming bookings, a page of twenty with their
-        /// date and hours, and loads the next page below them; refreshed, the past tab lists the
-        /// past ones, and keeps them when it loads more.
+        /// Shown again, the bookings tab lists the booking in progress, then the upcoming ones, a
+        /// page of twenty with their date and hours, and loads the next page below them, the one
+        /// in progress still first; an item of that page extends and cancels. Refreshed, the past
+        /// tab lists the past ones, and keeps them when it loads more.
         /// </summary>
         [Fact]
         public async Task BookingsTabListsAndPagesTheBookings()
@@ -280,15 +281,21 @@ namespace TALNENOR.Tests
             session.Tabs.Select(TabPage.Map);
             for (var hour = 0; hour < 21; hour++)
                 await Paid("3", Day(2, hour));
-            await Release(await Paid("1", DateTime.Now));
+            var inProgress = await Paid("1", DateTime.Now);
 
-            var bookings = await ShowBookings(session, 20);
-            var first = bookings.ToComeUpBookings[0];
+            var bookings = await ShowBookings(session, 21);
+            var first = bookings.ToComeUpBookings[1];
             var french = CultureInfo.GetCultureInfo("fr-FR");
             Assert.Equal((Day(2, 0).ToString("D", french), string.Format(Resources.Booking_Cell_Hours, "00:00", "01:00")), (first.DateLabel, first.HoursLabel));
             Assert.True(first.IsToComeUpBooking);
             await bookings.LoadMoreItemsCommand.ExecuteAsync();
-            Assert.Equal((21, Day(2, 20)), (bookings.ToComeUpBookings.Count, DateTime.Parse(bookings.ToComeUpBookings.Last().Model.StartDate)));
+            var items = bookings.ToComeUpBookings;
+            Assert.Equal((22, inProgress, Day(2, 20)), (items.Count, items[0].Model.Id, DateTime.Parse(items.Last().Model.StartDate)));
+            items[21].ExtendCommand.Execute();
+            (await session.WaitFor<BookingViewModel>(b => b.IsExtendContext && b.UserPayementWay != null)).BackCommand.Execute(null);
+            await items[21].CancelCommand.ExecuteAsync();
+            await Until(() => bookings.ToComeUpBookings.Count == 21 && bookings.ToComeUpBookings.All(i => i.Model.Id != items[21].Model.Id), "the cancelled booking stayed");
+            await Release(inProgress);
             bookings.PassedCommand.Execute();
             await bookings.RefreshOldCommand.ExecuteAsync();
             await bookings.LoadMoreItemsCommand.ExecuteAsync();

@@ -755,9 +755,10 @@ namespace TALNENOR.ViewModels.ViewModels.Bluetooth
             // Failed date parses leave default(DateTime), which is sent as DateFillConst. The ten
             // underscores match the ten characters of the ddMMyyHHmm format, so every date field
             // keeps the same width. Power values lose both '.' and ',' so the result does not
-            // depend on the culture's decimal separator; for example "7.4" becomes "74" before the
-            // length helper. MinMaxPower is the max value followed by the min value, so 22 and 7.4
-            // give "22" + "74" before each part's length is fixed.
+            // depend on the culture's decimal separator; each power is written with one decimal, so
+            // "7.4" becomes "74" and 22 "220" before the length helper. MinMaxPower is the max value
+            // followed by the min value, so 22 and 7.4 give "220" + "74" before each part's length
+            // is fixed.
             AuthMessage authMessage = new AuthMessage
                                        {
                                            BookingId = BookingInfo.Id.ToValidLengthBid(), 
@@ -772,7 +773,7 @@ namespace TALNENOR.ViewModels.ViewModels.Bluetooth
                                            EndUnplugDate = endUnplugDate != default(DateTime) ? endUnplugDate.ToString(DateFormatConst) : DateFillConst, 
                                            PowerCalendarHours = powerCalendarHours.ToValidLengthCalendarHours(), 
                                            CharginPower = BookingInfo?.AllocatedPower.Replace(".", "").Replace(",", "").ToValidLengthCharginPower() ?? "______",
-                                           MinMaxPower = $"{BookingInfo?.MaxPower.ToString().Replace(".", "").Replace(",", "").ToValidLengthMinMaxPower()}{BookingInfo?.MinPower.ToString().Replace(".", "").Replace(",", "").ToValidLengthMinMaxPower()}"
+                                           MinMaxPower = $"{BookingInfo?.MaxPower.ToString("0.0").Replace(".", "").Replace(",", "").ToValidLengthMinMaxPower()}{BookingInfo?.MinPower.ToString("0.0").Replace(".", "").Replace(",", "").ToValidLengthMinMaxPower()}"
                                        };
 
             // Only serialization and sending are guarded here. Errors in building authMessage

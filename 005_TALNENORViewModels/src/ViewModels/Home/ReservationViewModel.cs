@@ -384,7 +384,7 @@ namespace TALNENOR.ViewModels.ViewModels.Home
         /// <summary>
         /// Runs only when not busy, so overlapping calls are dropped. With incremental false,
         /// paging starts again from the first page. The fetched page always replaces the shown
-        /// list.
+        /// list, after the pending bookings in the to-come-up list.
         /// </summary>
         private async Task LoadMoreReservations(bool incremental = false)
         {
@@ -426,12 +426,14 @@ namespace TALNENOR.ViewModels.ViewModels.Home
                     var response = await userLogic.GetBookings(bookingParametersToComeUp);
                     if (response.IsSuccess)
                     {
-                        // The new page replaces ToComeUpBookings, so the pending bookings loaded
-                        // by LoadContent leave the list.
+                        // The new page replaces the to-come-up bookings; the pending bookings
+                        // loaded by LoadContent stay first, and every item gets this parent.
                         var toComeUpBookingsPreview = response.Results?.Parkings?.ToViewModels<BookingPreview, ReservationItemViewModel>();
-                        var localToComeUpBookings = new List<ReservationItemViewModel>();
+                        var localToComeUpBookings = toComeUpBookings?.Where(i => i.IsBookingInProgress).ToList()
+                            ?? new List<ReservationItemViewModel>();
 
                         localToComeUpBookings.AddRange(toComeUpBookingsPreview);
+                        localToComeUpBookings.ForEachItem(i => i.Parent = this);
 
                         ToComeUpBookings = localToComeUpBookings;
                     }
