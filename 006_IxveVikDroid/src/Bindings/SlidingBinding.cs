@@ -32,10 +32,11 @@ namespace IxveVik.Droid.Bindings
                 Target.StartAnimation(AnimationUtils.LoadAnimation(Target.Context, Resource.Animation.slide_up));
             }
             else {
-                // Set to Gone, which takes the view out of the layout. The slide-down animation
-                // still plays on the view.
-                Target.Visibility = ViewStates.Gone;
-                Target.StartAnimation(AnimationUtils.LoadAnimation(Target.Context, Resource.Animation.slide_down));
+                // The view stays visible while it slides down and is set to Gone, which takes it
+                // out of the layout, once the animation ends.
+                var animation = AnimationUtils.LoadAnimation(Target.Context, Resource.Animation.slide_down);
+                animation.AnimationEnd += (sender, e) => Target.Visibility = ViewStates.Gone;
+                Target.StartAnimation(animation);
             }
 		}
 	}

@@ -34,7 +34,9 @@ namespace IxveVik.Droid.Bindings
 				// elements.
 				if (value is string || value is string[])
 				{
-					textView.Text = string.Format(textView.Text, value);
+					textView.Text = value is string[] values
+						? string.Format(textView.Text, values)
+						: string.Format(textView.Text, value);
 				}
 			}
 		}

@@ -37,9 +37,9 @@ namespace IxveVik.Droid.Bindings
                         ? Android.Graphics.TypefaceStyle.Bold
                         : Android.Graphics.TypefaceStyle.Normal;
 
-                    // Passing the current typeface keeps the font family and changes only the
-                    // style.
-                    textView.SetTypeface(textView.Typeface, style);
+                    // A typeface created from the current one keeps the font family and changes
+                    // only the style, so a bold typeface goes back to normal weight.
+                    textView.SetTypeface(Android.Graphics.Typeface.Create(textView.Typeface, style), style);
                 }
             }
         }

@@ -28,16 +28,15 @@ namespace IxveVik.Droid.Bindings
         }
 
         /// <summary>
-        /// Accepts either a resolved Color or a colour resource id. Null or any other value type
-        /// leaves the background unchanged.
+        /// Accepts either a resolved Color or a colour resource id. Null, any other value type or a
+        /// view without a background leaves the background unchanged.
         /// </summary>
         public override void SetValue(object value)
         {
-            if (Target is View view && value != null)
+            if (Target is View view && value != null && view.Background != null)
             {
                 // Tints a fresh copy of the background. Mutate keeps the filter from spreading to
-                // other views that share the same constant state. A view without a background
-                // cannot take this path.
+                // other views that share the same constant state.
                 var background = view.Background.GetConstantState().NewDrawable().Mutate();
                 if (value is Android.Graphics.Color color)
                 {

@@ -31,7 +31,7 @@ namespace IxveVik.Droid.Extensions
             => parkingStatus switch
             {
                 ParkingStatus.Available => 2131165430,
-                ParkingStatus.NonBookable => Resource.Drawable.ic_parking,
+                ParkingStatus.NonBookable => Resource.Drawable.ic_non_bookable_parking,
                 ParkingStatus.OutOfService => Resource.Drawable.ic_out_of_service_parking,
                 ParkingStatus.OffLine or ParkingStatus.InUse => Resource.Drawable.ic_non_bookable_parking,
                 _ => Resource.Drawable.ic_non_bookable_parking

@@ -43,7 +43,7 @@ public static class FilePickerHelper
         }, 1);
 
         // Empty string is returned when nothing matches, but the downloads branch can return null
-        // when the copy target cannot be created.
+        // when the copy target cannot be created, and the Drive/Photos branch when the copy fails.
         string ret = "";
         if (context != null && uri != null)
         {
@@ -73,8 +73,9 @@ public static class FilePickerHelper
                         string realDocId = idArr[1];
 
                         // Get content uri by document type.
-                        Uri mediaContentUri = MediaStore.Images.Media.ExternalContentUri;
-                        // Unknown types fall back to the images table set just above.
+                        Uri mediaContentUri = MediaStore.Files.GetContentUri("external");
+                        // Other types, such as "document", fall back to the files table set just
+                        // above, which holds every media row.
                         if ("image".Equals(docType))
                         {
                             mediaContentUri = MediaStore.Images.Media.ExternalContentUri;
@@ -288,12 +289,19 @@ public static class FilePickerHelper
             ICursor returnCursor = context.ContentResolver.Query(uri, null, null, null, null);
             if (returnCursor != null)
             {
-                int nameIndex = returnCursor.GetColumnIndex(OpenableColumns.DisplayName);
-                // The result of MoveToFirst is not checked, so an empty cursor makes the GetString
-                // call below fail.
-                returnCursor.MoveToFirst();
-                filename = returnCursor.GetString(nameIndex);
-                returnCursor.Close();
+                try
+                {
+                    int nameIndex = returnCursor.GetColumnIndex(OpenableColumns.DisplayName);
+                    // An empty cursor or a missing display-name column leaves the name null.
+                    if (nameIndex >= 0 && returnCursor.MoveToFirst())
+                    {
+                        filename = returnCursor.GetString(nameIndex);
+                    }
+                }
+                finally
+                {
+                    returnCursor.Close();
+                }
             }
         }
 
@@ -350,15 +358,15 @@ public static class FilePickerHelper
                 string[] split = docId.Split(":");
                 var type = split[0];
 
-                // For "primary" or "home" this gives the public directory named after the type,
-                // not the document's own file path.
+                // The part after the colon is the path inside the volume: the storage root for
+                // "primary" and the public Documents directory for "home".
                 if ("primary".ToLowerInvariant().Equals(type?.ToLowerInvariant()))
                 {
-                    return Android.OS.Environment.GetExternalStoragePublicDirectory(type)?.AbsolutePath;
+                    return Android.OS.Environment.ExternalStorageDirectory + "/" + split[1];
                 }
                 else if ("home".ToLowerInvariant().Equals(type?.ToLowerInvariant()))
                 {
-                    return Android.OS.Environment.GetExternalStoragePublicDirectory(type)?.AbsolutePath;
+                    return Android.OS.Environment.GetExternalStoragePublicDirectory(Android.OS.Environment.DirectoryDocuments) + "/" + split[1];
                 }
             }
             // DownloadsProvider
@@ -412,8 +420,9 @@ public static class FilePickerHelper
                 string[] split = DocumentsContract.GetDocumentId(uri).Split(":");
                 string type = split[0];
 
-                // An unknown type leaves basedUri null for the query below.
-                Uri basedUri = null;
+                // Other types, such as "document", are looked up in the files table, which holds
+                // every media row.
+                Uri basedUri = MediaStore.Files.GetContentUri("external");
                 if ("image".Equals(type))
                 {
                     basedUri = MediaStore.Images.Media.ExternalContentUri;
@@ -648,6 +657,8 @@ public static class FilePickerHelper
         catch (Java.IO.IOException ignored)
         {
             Console.WriteLine(ignored);
+            // Rethrown so that callers do not return the path of an empty or partial copy.
+            throw;
         }
         finally
         {
@@ -722,7 +733,7 @@ public static class FilePickerHelper
 
     /// <summary>
     /// Copies Drive or Photos content into the cache directory under its display name and returns
-    /// that copy's path.
+    /// that copy's path, or null when the copy fails.
     /// </summary>
     private static string GetDriveFilePath(Uri uri, Context context)
     {
@@ -730,6 +741,8 @@ public static class FilePickerHelper
         Uri returnUri = uri;
         ICursor returnCursor = null;
         File file = null;
+        System.IO.Stream inputStream = null;
+        FileOutputStream outputStream = null;
 
         try
         {
@@ -750,9 +763,9 @@ public static class FilePickerHelper
                 throw new Java.IO.IOException("Invalid file name " + name);
             }
 
-            System.IO.Stream inputStream = context.ContentResolver.OpenInputStream(uri);
+            inputStream = context.ContentResolver.OpenInputStream(uri);
             // An existing file with the same name is overwritten.
-            FileOutputStream outputStream = new FileOutputStream(file);
+            outputStream = new FileOutputStream(file);
 
             int read;
             const int maxBufferSize = 1024 * 1024;
@@ -775,17 +788,20 @@ public static class FilePickerHelper
         catch (Exception e)
         {
             Console.WriteLine(e);
+            // No path is returned for a failed or partial copy.
+            return null;
         }
         finally
         {
 
             returnCursor?.Close();
+            // Closed here too so that a failed copy does not leak the streams.
+            inputStream?.Close();
+            outputStream?.Close();
 
         }
 
 
-        // If the query or the name lookup failed before file was assigned, this throws a
-        // NullReferenceException.
         return file.Path;
     }
 

@@ -103,12 +103,36 @@ namespace IxveVik.Droid.Startup
 		protected override ILoggerFactory CreateLogFactory()
 		{
 			// Sets the global Serilog logger that the factory and provider write to; Debug is the
-			// lowest level logged.
+			// lowest level logged, and every event goes to the Android log.
 			Log.Logger = new LoggerConfiguration()
 				.MinimumLevel.Debug()
+				.WriteTo.Sink(new AndroidLogSink())
 				.CreateLogger();
 
 			return new SerilogLoggerFactory();
+		}
+
+		/// <summary>
+		/// Writes each Serilog event, with its exception if any, to the Android log at the matching
+		/// priority.
+		/// </summary>
+		private class AndroidLogSink : Serilog.Core.ILogEventSink
+		{
+			public void Emit(Serilog.Events.LogEvent logEvent)
+			{
+				var priority = logEvent.Level switch
+				{
+					Serilog.Events.LogEventLevel.Verbose => Android.Util.LogPriority.Verbose,
+					Serilog.Events.LogEventLevel.Debug => Android.Util.LogPriority.Debug,
+					Serilog.Events.LogEventLevel.Information => Android.Util.LogPriority.Info,
+					Serilog.Events.LogEventLevel.Warning => Android.Util.LogPriority.Warn,
+					_ => Android.Util.LogPriority.Error
+				};
+				var message = logEvent.Exception == null
+					? logEvent.RenderMessage()
+					: logEvent.RenderMessage() + System.Environment.NewLine + logEvent.Exception;
+				Android.Util.Log.WriteLine(priority, "IxveVik", message);
+			}
 		}
 
 	}

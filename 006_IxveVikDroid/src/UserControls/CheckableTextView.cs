@@ -89,11 +89,12 @@ public class CheckableTextView : TextView
 
     private void InitAttribute(Context context, IAttributeSet attrs)
     {
-        // The TypedArray is not recycled after reading.
+        // The TypedArray is recycled once its values are read.
         var attributes = context.ObtainStyledAttributes(attrs, Resource.Styleable.CheckableTextView);
         Checked = attributes.GetBoolean(Resource.Styleable.CheckableTextView_isChecked, false);
         BoldWhenChecked = attributes.GetBoolean(Resource.Styleable.CheckableTextView_boldWhenChecked, false);
         HandleStateSelected = attributes.GetBoolean(Resource.Styleable.CheckableTextView_handleStateSelected, false);
+        attributes.Recycle();
         UpdateTextStyle();
     }
 }

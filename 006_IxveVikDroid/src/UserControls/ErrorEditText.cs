@@ -87,6 +87,9 @@ namespace IxveVik.Droid.UserControls
                 errorEnabled);
             completed = ta.GetBoolean(IxveVik.Droid.Resource.Styleable.ErrorEditText_state_completed_enabled,
                 completed);
+            ta.Recycle();
+            // The base constructor built the drawable state before these values were read.
+            RefreshDrawableState();
         }
     }
 }

@@ -14,6 +14,7 @@ namespace IxveVik.Droid.Views.Base
 	public abstract class BaseOverlayFragment<T> : BaseFragment<T> where T : MvxViewModel
 	{
 		private FrameLayout overlay;
+		private bool overlayDismissed;
 
 		public override View OnCreateView(LayoutInflater inflater, ViewGroup container, Bundle savedInstanceState)
 		{
@@ -40,8 +41,9 @@ namespace IxveVik.Droid.Views.Base
 		{
 			base.OnResume();
 
-			// On resume an overlay still pending is shown at once at 0.5 alpha, with no fade.
-			if (overlay != null && overlay.Visibility == ViewStates.Invisible)
+			// On resume an overlay still pending is shown at once at 0.5 alpha, with no fade; one
+			// the user dismissed stays hidden.
+			if (overlay != null && overlay.Visibility == ViewStates.Invisible && !overlayDismissed)
 				DisplayOverlayWithoutAnimation();
 		}
 
@@ -62,6 +64,7 @@ namespace IxveVik.Droid.Views.Base
 		private void OverlayClick(object sender, EventArgs e)
 		{
 			RemoveOverlay();
+			overlayDismissed = true;
 		}
 
 		private void RemoveOverlay()

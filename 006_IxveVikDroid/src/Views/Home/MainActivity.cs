@@ -86,6 +86,8 @@ namespace IxveVik.Droid.Views.Home
             messenger.Unsubscribe<BookingDoneMessage>(loadedToken);
             loadedToken?.Dispose();
             loadedToken = null;
+            pageChangeMessageSubscriptionToken?.Dispose();
+            pageChangeMessageSubscriptionToken = null;
         }
 
         #endregion

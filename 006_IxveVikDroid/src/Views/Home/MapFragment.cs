@@ -299,6 +299,7 @@ namespace IxveVik.Droid.Views.Home
                     mapPins.ForEachItem(p => p.Remove());
                     mapPins.Clear();
                     searchResultMarker?.Remove();
+                    searchResultMarker = null;
                     ViewModel.ShouldClearMapPins = false;
                 }
             }
@@ -378,8 +379,9 @@ namespace IxveVik.Droid.Views.Home
             }
             
             // Adds a marker only if none already sits at these exact coordinates, which is why
-            // reloading the parking list adds no duplicates.
-            if (mapPins != null && !ExistMarkerFromParkingPreview(parking))
+            // reloading the parking list adds no duplicates. Before the map is ready nothing is
+            // added; OnMapReady draws the pins then.
+            if (mapPins != null && googleMap != null && !ExistMarkerFromParkingPreview(parking))
             {
                 MarkerOptions markerOptions = new MarkerOptions();
                 markerOptions.SetTitle(parking.Name);
@@ -642,6 +644,8 @@ namespace IxveVik.Droid.Views.Home
 
             LocationServices.SettingsApi.CheckLocationSettings(googleApiClient, builder.Build()).SetResultCallback<LocationSettingsResult>((callback) =>
             {
+                // The client is only needed for this one check.
+                googleApiClient.Disconnect();
                 switch (callback.Status.StatusCode)
                 {
                     case CommonStatusCodes.Success:

@@ -98,6 +98,11 @@ namespace IxveVik.Droid.Views.Modals
 			{
 				minutesPicker.ValueChanged -= DatePickerMinutesChanged;
 			}
+
+			if(amPmPicker != null)
+			{
+				amPmPicker.ValueChanged -= DatePickerMinutesChanged;
+			}
 			
 
 			#endregion
@@ -178,7 +183,8 @@ namespace IxveVik.Droid.Views.Modals
 
 		/// <summary>
 		/// The date is formatted with the invariant culture as MM/dd/yyyy and the minutes are read
-		/// from the displayed strings, so the parse pattern must match that exact layout, e.g.
+		/// from the displayed strings, or from the picker value when there is no minute step and so
+		/// no displayed strings, so the parse pattern must match that exact layout, e.g.
 		/// "03/07/2025 9:30 PM" or "03/07/2025 21:30".
 		/// </summary>
 		DateTime ExtractPickersValue()
@@ -187,12 +193,12 @@ namespace IxveVik.Droid.Views.Modals
 
 			if (isAMPMCulture)
 			{
-				datePart = $"{datePicker.DateTime.ToString("d", CultureInfo.InvariantCulture)} {hourPicker.Value}:{minutesPicker.GetDisplayedValues()?[minutesPicker.Value]}";
+				datePart = $"{datePicker.DateTime.ToString("d", CultureInfo.InvariantCulture)} {hourPicker.Value}:{minutesPicker.GetDisplayedValues()?[minutesPicker.Value] ?? minutesPicker.Value.ToString("00")}";
 				datePart += " " + amPmPicker.GetDisplayedValues()?[amPmPicker.Value];
 				return DateTime.TryParseExact(datePart, "MM/dd/yyyy h:mm tt", CultureInfo.InvariantCulture, System.Globalization.DateTimeStyles.None, out DateTime date) ? date : default(DateTime);
 			}
 
-			datePart = datePicker.DateTime.ToString("d", CultureInfo.InvariantCulture) + " " + hourPicker.Value.ToString("00") + ":" + minutesPicker.GetDisplayedValues()?[minutesPicker.Value];
+			datePart = datePicker.DateTime.ToString("d", CultureInfo.InvariantCulture) + " " + hourPicker.Value.ToString("00") + ":" + (minutesPicker.GetDisplayedValues()?[minutesPicker.Value] ?? minutesPicker.Value.ToString("00"));
 			return DateTime.TryParseExact(datePart, "MM/dd/yyyy HH:mm", CultureInfo.InvariantCulture, System.Globalization.DateTimeStyles.None, out DateTime date2) ? date2 : default(DateTime);
 		}
 

@@ -84,7 +84,8 @@ namespace IxveVik.Droid.Views.Modals
 
 		/// <summary>
 		/// Exceptions from the action sheet or the chosen action are caught here, since an async
-		/// void handler would otherwise let them escape to the UI thread.
+		/// void handler would otherwise let them escape to the UI thread, and shown as an error
+		/// toast.
 		/// </summary>
 		private async void AddAttachementCTAClick(object sender, EventArgs e)
 		{
@@ -101,7 +102,7 @@ namespace IxveVik.Droid.Views.Modals
 				}
 			} catch(Exception)
             {
-
+				DialogHelper.ShowErrorToast(TALNENOR.Content.Translations.Resources.Error_General_Message);
             }
 		}
 
