@@ -112,9 +112,12 @@ namespace TALNENOR.Tests
             Assert.Equal(posts + 1, CheckoutPosts());
             var states = new List<BleAnimationState>();
             pairing.PropertyChanged += (s, e) => { if (e.PropertyName == nameof(pairing.AnimState)) states.Add(pairing.AnimState); };
+            var manageVisible = new List<bool>();
+            pairing.PropertyChanged += (s, e) => { if (e.PropertyName == nameof(pairing.IsManageBookingButtonVisible)) manageVisible.Add(pairing.IsManageBookingButtonVisible); };
             pairing.SetPlugType2Command.Execute(null);
             await session.WaitFor<BlePairingViewModel>(p => p.BookingInfo.Status == BookingStatus.Terminated);
             Assert.Equal(new[] { BleAnimationState.Initializing, BleAnimationState.Plugged, BleAnimationState.Unplugged, BleAnimationState.CheckoutDone }, states);
+            Assert.Equal(new[] { false, true, true, false }, manageVisible);
             await pairing.CloseViewModelCommand.ExecuteAsync();
             await banner;
 

@@ -147,8 +147,8 @@ namespace TALNENOR.ViewModels.Helpers
 					// Only the last six characters of the address, with ':' and '-' removed, form
 					// the name, prefixed "WP_". Example: "D8:80:39:F4:0B:BE" becomes
 					// "D88039F40BBE", then "F40BBE", then "WP_F40BBE". An input with fewer than
-					// six characters left makes Substring throw.
-					deviceNameToConnect = deviceNameToConnect.Substring(deviceNameToConnect.Length - 6);
+					// six characters left is used whole.
+					deviceNameToConnect = deviceNameToConnect.Substring(Math.Max(0, deviceNameToConnect.Length - 6));
 					deviceNameToConnect = "WP_" + deviceNameToConnect;
 
 					if (!Mvx.IoCProvider.TryResolve(out IPlatformBluetoothBLEHandler platformBluetooth))
@@ -272,7 +272,8 @@ namespace TALNENOR.ViewModels.Helpers
 		{
 			// Clearing the stack also resets the per-kind retry count used in
 			// HandleInstructionWithoutResponse.
-			InstructionsSentStack.Clear();
+			lock (InstructionsSentStack)
+				InstructionsSentStack.Clear();
 			DeviceServiceDiscoverSubscription?.Dispose();
 			DeviceServiceDiscoverSubscription = null;
 			EnableNotificationsSubscription?.Dispose();
@@ -294,6 +295,10 @@ namespace TALNENOR.ViewModels.Helpers
 
 			if (BluetoothConstants.InstructionMessageDictionnary.TryGetValue(instruction, out string wholeMessage))
 			{
+				// The "Token" of the template is swapped for the current token before the data is
+				// placed, so data that holds "Token" is sent as it is.
+				wholeMessage = wholeMessage.Replace("Token", Token);
+
 				// Contient un placeholder pour les donnees
 				var containsDataPlaceholder = wholeMessage.Contains("{0}");
 
@@ -316,10 +321,6 @@ namespace TALNENOR.ViewModels.Helpers
 					Console.WriteLine(String.Format("Error, {0} have param data but instruction doesn't contain placeholder {{0}}", instruction));
 				}
 
-				// Every "Token" substring in the template is swapped for the current token, after
-				// the data has been placed, so data that holds "Token" is changed as well.
-				wholeMessage = wholeMessage.Replace("Token", Token);
-
 				SendMessage(instruction, wholeMessage);
 			}
 			else
@@ -339,8 +340,9 @@ namespace TALNENOR.ViewModels.Helpers
 
 			var bleInstruction = new BleInstructionWithResponse(wholeMessage, instruction);
 			// The instruction is pushed before the write, so a reply arriving at once can still be
-			// matched to it; a failed write leaves the entry pending.
-			InstructionsSentStack.Push(bleInstruction);
+			// matched to it; a failed write takes the entry off again.
+			lock (InstructionsSentStack)
+				InstructionsSentStack.Push(bleInstruction);
 			var writeBytes = Encoding.ASCII.GetBytes(wholeMessage);
 
 			Console.WriteLine($"[Bluetooth] {DateTime.Now.ToString("HH:mm:ss")} Sending {instruction} : {wholeMessage}");
@@ -355,6 +357,9 @@ namespace TALNENOR.ViewModels.Helpers
 			{
 				Console.WriteLine($"[Bluetooth] Error when writing {e}");
 				BLELogHelper.LogLine($"Error when writing {e}");
+				lock (InstructionsSentStack)
+					if (InstructionsSentStack.Count > 0 && InstructionsSentStack.Peek() == bleInstruction)
+						InstructionsSentStack.Pop();
 			}
 		}
 
@@ -450,7 +455,9 @@ namespace TALNENOR.ViewModels.Helpers
 
 				// Stack enumeration runs from the newest push to the oldest, so LastOrDefault
 				// picks the oldest instruction that still has no response.
-				var currentInstruction = InstructionsSentStack?.LastOrDefault(i => i.HasResponse == false);
+				BleInstructionWithResponse currentInstruction;
+				lock (InstructionsSentStack)
+					currentInstruction = InstructionsSentStack?.LastOrDefault(i => i.HasResponse == false);
 
 				HandleInstructionWithoutResponse(currentInstruction, result);
 			}
@@ -518,7 +525,10 @@ namespace TALNENOR.ViewModels.Helpers
 				if (bleInstruction.GetResponse(ref isError))
 				{
 					// Delai de 1 sec avant de reessayer l'envoie de l'instruction
-					if (isError == BleResponse.BadToken && InstructionsSentStack.Count(i => i.InstructionKind == bleInstruction.InstructionKind) < 100)
+					int sentOfKind;
+					lock (InstructionsSentStack)
+						sentOfKind = InstructionsSentStack.Count(i => i.InstructionKind == bleInstruction.InstructionKind);
+					if (isError == BleResponse.BadToken && sentOfKind < 100)
 					{
 						// The resend reuses the stored message text, which holds the token value
 						// from the time it was first formatted.

@@ -418,15 +418,16 @@ namespace TALNENOR.ViewModels.ViewModels.Bluetooth
             ConnectionError = false;
             await BluetoothBLEHandler.Init();
             System.Console.WriteLine("[Bluetooth] Connection");
+            // IsBusy is set before the attempt, so the notifications that come while Connect is
+            // awaited can clear it. In this class StationConnected, StationDisconnected and a
+            // station answer clear it.
+            IsBusy = true;
             var connection = await BluetoothBLEHandler.Connect();
 
             // A failed connect is raised as StationConnectionErrorReceived, so it follows the same
             // path as a lost link, including the Disconnect there.
             if (!connection)
                 Mvx.IoCProvider.IoCConstruct<BluetoothBLEHandler>().NotifyViewModel(BleMessageType.StationConnectionErrorReceived);
-            // IsBusy is set after either outcome. In this class StationConnected,
-            // StationDisconnected and a station answer clear it.
-            IsBusy = true;
         }
 
         protected virtual void PingCommandExecute()

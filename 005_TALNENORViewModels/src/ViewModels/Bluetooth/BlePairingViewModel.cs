@@ -80,9 +80,11 @@ namespace TALNENOR.ViewModels.ViewModels.Bluetooth
             get => animState;
             set
             {
-                // IsLoading is derived from AnimState, so it has to be raised along with it.
+                // IsLoading and IsManageBookingButtonVisible are derived from AnimState, so they
+                // have to be raised along with it.
                 SetProperty(ref animState, value);
                 RaisePropertyChanged(() => IsLoading);
+                RaisePropertyChanged(() => IsManageBookingButtonVisible);
             }
         }
 
@@ -465,12 +467,14 @@ namespace TALNENOR.ViewModels.ViewModels.Bluetooth
             Console.WriteLine("[Bluetooth] Connection");
             platform?.AddLine("Connection");
 
+            // Set before the attempt, so the notifications that come while Connect is awaited can
+            // clear it.
+            IsBusy = true;
             if (!await BluetoothBLEHandler.Connect(BookingInfo.HardwareId))
             {
                 // Only the very first failed connect in this view model's lifetime is retried
                 // automatically. isFirstTime is never set back, so a failure after RetryCommand
-                // goes straight to the error notification. The early return leaves IsBusy to the
-                // inner call.
+                // goes straight to the error notification.
                 if (isFirstTime)
                 {
                     isFirstTime = false;
@@ -480,8 +484,6 @@ namespace TALNENOR.ViewModels.ViewModels.Bluetooth
 
                 Mvx.IoCProvider.IoCConstruct<BluetoothBLEHandler>().NotifyViewModel(BleMessageType.StationConnectionErrorReceived, null);
             }
-
-            IsBusy = true;
         }
 
         /// <summary>
@@ -626,25 +628,23 @@ namespace TALNENOR.ViewModels.ViewModels.Bluetooth
 
                 if (cachedBookings?.Count > 0)
                 {
-                    BookingPreview bookingPreviewToRemove = null;
+                    List<BookingPreview> bookingPreviewsToRemove = new List<BookingPreview>();
 
-                    // At most one cached booking is removed per call. It is the last booking in
-                    // list order whose Id exactly equals a returned BookingId, because break only
-                    // leaves the inner loop. This test is an exact match, unlike the EndsWith test
-                    // used above.
+                    // Every cached booking whose Id exactly equals a returned BookingId is
+                    // removed. This test is an exact match, unlike the EndsWith test used above.
                     foreach (var bp in cachedBookings)
                     {
                         foreach (var sr in result.Resas)
                         {
                             if (bp.Id == sr.BookingId)
                             {
-                                bookingPreviewToRemove = bp;
+                                bookingPreviewsToRemove.Add(bp);
                                 break;
                             }
                         }
                     }
 
-                    if (bookingPreviewToRemove != null)
+                    foreach (var bookingPreviewToRemove in bookingPreviewsToRemove)
                     {
                         cachedBookings.Remove(bookingPreviewToRemove);
                     }
@@ -665,7 +665,7 @@ namespace TALNENOR.ViewModels.ViewModels.Bluetooth
             {
                 // This TryResolve writes the userLogic field directly, so the UserLogic setter and
                 // its property change notification are bypassed.
-                parkingLogic.PostSynchroResults(UserLogic.FBUserToken, BookingInfo.Parking.Id,
+                parkingLogic.PostSynchroResults(UserLogic.FBUserToken, BookingInfo.Parking?.Id,
                     BookingInfo.StationId, result.ToCheckoutBodies());
             }
             else if (resas == null || resas?.Count == 0)
