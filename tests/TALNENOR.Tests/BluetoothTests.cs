@@ -128,7 +128,7 @@ namespace TALNENOR.Tests
 
         /// <summary>
         /// The network goes: the welcome screen pairs with the kept booking and the station's record
-        /// waits in the cache; the network comes back: the reload sends it.
+        /// waits in the cache; the network comes back: the reload sends it, and keeps it while refused.
         /// </summary>
         [Fact]
         public async Task OfflinePairingQueuesTheRecordUntilTheNextLoad()
@@ -152,7 +152,8 @@ namespace TALNENOR.Tests
                 await (await session.WaitFor<WelcomeScreenViewModel>()).GoToReloadCheckInternetCommand.ExecuteAsync();
                 await session.WaitFor<MapViewModel>(m => m.Parkings?.Any() == true);
                 Assert.Equal(posts + 1, CheckoutPosts());
-                Assert.Null(await CacheHandler.Get<List<OfflineSynchroDataContainer>>(CacheKeys.PendingCheckoutSynchro));
+                // The server knows no booking SIM0001 and refuses the record: it stays queued.
+                Assert.Equal("SIM0001", (await CacheHandler.Get<List<OfflineSynchroDataContainer>>(CacheKeys.PendingCheckoutSynchro)).Single().CheckoutBodies.Single().BookingId);
             }
             finally
             {

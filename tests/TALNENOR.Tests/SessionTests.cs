@@ -110,6 +110,13 @@ namespace TALNENOR.Tests
                 await session.WaitFor<WelcomeScreenViewModel>();
                 Assert.DoesNotContain(session.Navigation.Stack, v => v is OnboardingViewModel);
             }
+            // A damaged cache entry does not keep the start on the splash screen.
+            System.IO.File.WriteAllText(System.IO.Path.Combine(cache, "LocalMachine", nameof(CacheKeys.HasSeenOnboarding)), "{");
+            using (var session = new AppSession(cache))
+            {
+                await session.Start();
+                await session.WaitFor<OnboardingViewModel>();
+            }
         }
 
         [Theory]
@@ -297,6 +304,7 @@ namespace TALNENOR.Tests
                 Assert.Equal(start.ToString("D", CultureInfo.GetCultureInfo("fr-FR")), welcome.DateLabel);
                 Assert.True(welcome.ShowNoInternetBookingView);
                 session.Dispose();
+                Assert.Null(typeof(WelcomeScreenViewModel).GetField("CheckBookingTimer", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Static).GetValue(null));
                 using (var next = new AppSession(session.CacheFolder))
                 {
                     await next.Start();

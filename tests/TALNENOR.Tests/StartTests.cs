@@ -1,4 +1,7 @@
+using MvvmCross;
+using System.Net.Http;
 using System.Threading.Tasks;
+using TALNENOR.Interop.Handlers;
 using TALNENOR.ViewModels.ViewModels.Home;
 using TALNENOR.ViewModels.ViewModels.Onboarding;
 using Xunit;
@@ -12,16 +15,18 @@ namespace TALNENOR.Tests
 
         /// <summary>
         /// From the first start: onboarding, welcome, create an account; then, on a new phone,
-        /// sign in with it. Both end on the main screen.
+        /// sign in with it, where the push subscription fails as offline. Both end on the main screen.
+        /// The e-mail has capitals.
         /// </summary>
         [Fact]
         public async Task CreateAccountThenSignInEndOnMainScreen()
         {
-            var email = AppSession.NewEmail();
+            var email = "Claire." + AppSession.NewEmail().Replace("example", "Example");
             using (var session = new AppSession())
                 await session.SignUp(email);
             using (var session = new AppSession())
             {
+                Mvx.IoCProvider.RegisterSingleton<IPushNotificationsHandler>(new OfflinePushNotifications());
                 await session.Start();
                 await (await session.WaitFor<OnboardingViewModel>()).GoToWelcomeScreenCommand.ExecuteAsync();
                 await (await session.WaitFor<WelcomeScreenViewModel>()).GoToLoginScreenCommand.ExecuteAsync();
@@ -30,7 +35,19 @@ namespace TALNENOR.Tests
                 login.PasswordText.TextFieldValue = Password;
                 await login.LoginCommand.ExecuteAsync();
                 await session.WaitFor<MainViewModel>(onTop: false);
+                await session.WaitFor<MapViewModel>();
             }
+        }
+
+        private sealed class OfflinePushNotifications : IPushNotificationsHandler
+        {
+            public Task<bool> Subscribe() => throw new HttpRequestException("offline");
+
+            public void Unsubscribe()
+            {
+            }
+
+            public string GetFCMToken() => "token";
         }
     }
 }

@@ -33,24 +33,24 @@ namespace TALNENOR.ViewModels.ViewModels.Common
 
         /// <summary>
         /// async void: the exception handler below is the only thing that catches failures in this
-        /// chain, and the push token lookup before the try sits outside it.
+        /// chain, the push token lookup included.
         /// </summary>
         public override async void ViewAppeared()
         {
             base.ViewAppeared();
             string fcmToken = null;
-            if (MvvmCross.Mvx.IoCProvider.TryResolve<IPushNotificationsHandler>(out IPushNotificationsHandler pickCrashHandler))
-            {
-                fcmToken = pickCrashHandler.GetFCMToken();
-                Console.WriteLine("[Firebase] FCM Token " + (fcmToken != null ? "received" : "missing"));
-                if (fcmToken != null)
-                {
-                    await pickCrashHandler.Subscribe();
-                }
-            }
-
             try
             {
+                if (MvvmCross.Mvx.IoCProvider.TryResolve<IPushNotificationsHandler>(out IPushNotificationsHandler pickCrashHandler))
+                {
+                    fcmToken = pickCrashHandler.GetFCMToken();
+                    Console.WriteLine("[Firebase] FCM Token " + (fcmToken != null ? "received" : "missing"));
+                    if (fcmToken != null)
+                    {
+                        await pickCrashHandler.Subscribe();
+                    }
+                }
+
                 using (DebugProcessTimer processTimer = new DebugProcessTimer("Loading Total ellapsed time"))
                 {
                     bool parkingsResult = false;
@@ -159,11 +159,8 @@ namespace TALNENOR.ViewModels.ViewModels.Common
         {
             var pendingResult = await userLogic.GetPendingBookings();
             var toComeResult = await userLogic.GetNearestToComeBookings();
-            // Assigned before the success checks so failed calls still overwrite the stored lists,
-            // and the results are cached even when null.
-            userLogic.PendingBookings = pendingResult.Results?.Parkings;
-            userLogic.ToComeBookings = toComeResult.Results?.Parkings;
-
+            // Each list is replaced only when its call succeeded, so a failed call keeps the one
+            // stored before.
             if (pendingResult.IsSuccess)
             {
                 userLogic.PendingBookings = pendingResult.Results?.Parkings;
@@ -182,11 +179,18 @@ namespace TALNENOR.ViewModels.ViewModels.Common
                 toComeResult.HandleGenericErrors();
             }
 
-            // Old entries are removed before saving so the cache holds only this load's lists.
-            CacheHandler.RemoveCache<List<TALNENOR.Models.Entities.Booking.BookingPreview>>(CacheKeys.UserBookings);
-            CacheHandler.RemoveCache<List<TALNENOR.Models.Entities.Booking.BookingPreview>>(CacheKeys.ComingSoonUserBookings);
-            await CacheHandler.Save(CacheKeys.UserBookings, userLogic.PendingBookings);
-            await CacheHandler.Save(CacheKeys.ComingSoonUserBookings, userLogic.ToComeBookings);
+            // Old entries are removed before saving so the cache holds only this load's lists; a
+            // failed call leaves its cached list as it was.
+            if (pendingResult.IsSuccess)
+            {
+                CacheHandler.RemoveCache<List<TALNENOR.Models.Entities.Booking.BookingPreview>>(CacheKeys.UserBookings);
+                await CacheHandler.Save(CacheKeys.UserBookings, userLogic.PendingBookings);
+            }
+            if (toComeResult.IsSuccess)
+            {
+                CacheHandler.RemoveCache<List<TALNENOR.Models.Entities.Booking.BookingPreview>>(CacheKeys.ComingSoonUserBookings);
+                await CacheHandler.Save(CacheKeys.ComingSoonUserBookings, userLogic.ToComeBookings);
+            }
 
             // True only when both booking calls succeed.
             return pendingResult.IsSuccess && toComeResult.IsSuccess;
@@ -233,22 +237,29 @@ namespace TALNENOR.ViewModels.ViewModels.Common
                     // Pending checkouts wait in the cache until a user is logged in.
                     if (userLogic.IsUserLogged)
                     {
+                        var failed = new List<Models.Bluetooth.OfflineSynchroDataContainer>();
                         foreach (var container in cache)
                         {
                             var response = await parkingLogic.PostSynchroResults(userLogic.FBUserToken,
                                 container.ParkingId, container.StationId, container.CheckoutBodies);
 
-                            // Failed uploads are only logged; the whole cache is still cleared
-                            // below, so they are not retried.
+                            // Failed uploads are logged and kept in the cache below, so the next
+                            // load retries them.
                             if (!response.IsSuccess)
                             {
                                 Console.WriteLine(response.FormattedErrorMessages);
+                                failed.Add(container);
                             }
                         }
 
-                        // Removed under the element type, while it was read as a List of that
-                        // type.
-                        CacheHandler.RemoveCache<Models.Bluetooth.OfflineSynchroDataContainer>(CacheKeys.PendingCheckoutSynchro);
+                        if (failed.Count > 0)
+                        {
+                            await CacheHandler.Save(CacheKeys.PendingCheckoutSynchro, failed);
+                        }
+                        else
+                        {
+                            await CacheHandler.RemoveCache<List<Models.Bluetooth.OfflineSynchroDataContainer>>(CacheKeys.PendingCheckoutSynchro);
+                        }
                     }
                 }
 

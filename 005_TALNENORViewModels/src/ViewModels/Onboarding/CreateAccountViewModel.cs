@@ -193,10 +193,11 @@ namespace TALNENOR.ViewModels.ViewModels.Onboarding
                     return;
                 }
 
-                // Generic errors are shown by HandleGenericErrors itself. Returning early here
-                // also skips the DeleteUser rollback below.
+                // Generic errors are shown by HandleGenericErrors itself; the authentication user
+                // is still removed before returning early.
                 if (result.HandleGenericErrors())
                 {
+                    await userLogic.DeleteUser(resultFB.Results.IdToken);
                     return;
                 }
 

@@ -31,7 +31,8 @@ namespace TALNENOR.ViewModels.ViewModels.Onboarding
         public override async Task Initialize()
         {
             await base.Initialize();
-            LoadContent();
+            // Not awaited, so the splash shows while loading; a failed load still routes on.
+            LoadContent().ContinueWith(t => this.OnLoadFinished(), TaskContinuationOptions.OnlyOnFaulted);
         }
 
         private async Task LoadContent()

@@ -279,6 +279,9 @@ namespace TALNENOR.ViewModels.ViewModels.Onboarding
             this.connectivityChangedToken?.Dispose();
             this.connectivityChangedToken = null;
 
+            // The static timer holds this view model's handler, so it goes with the screen.
+            this.StopTimer();
+
             base.ViewDestroy(viewFinishing);
         }
         #endregion
@@ -307,7 +310,7 @@ namespace TALNENOR.ViewModels.ViewModels.Onboarding
             // visible to the user.
             this.IsLookingForInternet = true;
 
-            if (this.connectivityHelper.HasInternet)
+            if (this.connectivityHelper?.HasInternet == true)
             {
                 // Has internet
                 this.IsLookingForInternet = false;
@@ -460,8 +463,9 @@ namespace TALNENOR.ViewModels.ViewModels.Onboarding
 
                     // Adds 5 seconds so that now is past the boundary when the refresh runs.
                     // Example: start 14:00, now 13:30 gives 1,800,000 ms plus 5000, so it fires at
-                    // 14:00:05.
-                    StartTimer(delta.TotalMilliseconds + 5000, triggerDate);
+                    // 14:00:05. A timer waits at most Int32.MaxValue ms (about 24.8 days); the
+                    // refresh then sets the next one.
+                    StartTimer(Math.Min(delta.TotalMilliseconds + 5000, int.MaxValue), triggerDate);
                 }
                 else
                 {
@@ -481,7 +485,9 @@ namespace TALNENOR.ViewModels.ViewModels.Onboarding
             return MainThread.InvokeOnMainThreadAsync(() =>
             {
                 // AutoReset defaults to true, but the first Elapsed event runs a refresh that
-                // stops and replaces this timer.
+                // stops and replaces this timer. A timer that another refresh started meanwhile
+                // is stopped before it is replaced.
+                CheckBookingTimer?.Stop();
                 CheckBookingTimer = new System.Timers.Timer(interval);
                 CheckBookingTimer.Elapsed += RaiseCheckingTimerEvent;
                 CheckBookingTimer.Start();
