@@ -3,6 +3,7 @@ using System;
 using System.Globalization;
 using System.IO;
 using System.Linq;
+using System.Reflection;
 using System.Threading.Tasks;
 using TALNENOR.ConsoleHost;
 using TALNENOR.Content.Translations;
@@ -107,7 +108,11 @@ namespace TALNENOR.Tests
         {
             using var session = new AppSession();
             var map = await SignUpAt(session, "48.8530,2.3690");
+            // A move overtaken within the second: its timer stops once it has fired.
+            await session.Tabs.MoveMap(47.0, 3.0);
+            var overtaken = (System.Timers.Timer)typeof(MapViewModel).GetField("RefreshParkingsTimer", BindingFlags.NonPublic | BindingFlags.Static).GetValue(null);
             await Reload(map, () => session.Tabs.MoveMap(45.7578, 4.832));
+            Assert.False(overtaken.Enabled);
             Assert.Empty(map.Parkings);
             await Reload(map, () => session.Tabs.MoveMap(48.8566, 2.3522));
             Tap(session, "1");
@@ -403,6 +408,15 @@ namespace TALNENOR.Tests
             await session.Navigation.Close(details);
             await favorites.RefreshCommand.ExecuteAsync();
             Assert.Empty(favorites.Favorites);
+
+            // A refused refresh keeps the list and says so.
+            var userLogic = Mvx.IoCProvider.Resolve<IUserLogic>();
+            var uid = userLogic.FBUserId;
+            userLogic.FBUserId = "someone-else";
+            await favorites.RefreshCommand.ExecuteAsync();
+            userLogic.FBUserId = uid;
+            Assert.NotNull(favorites.Favorites);
+            Assert.Contains("403", session.Dialogs.ToString());
         }
 
         /// <summary>

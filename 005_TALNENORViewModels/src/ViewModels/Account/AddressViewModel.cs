@@ -65,6 +65,8 @@ namespace TALNENOR.ViewModels.ViewModels.Account
             // Loading the saved address can raise field changes. Resetting here means only user
             // edits count as changes.
             IsValueChanged = false;
+            IsCtaVisible = IsCompleteNeeded;
+            UpdateAdresseCommand.RaiseCanExecuteChanged();
         }
 
         public override void ViewDestroy(bool viewFinishing = true)

@@ -237,6 +237,7 @@ namespace TALNENOR.ViewModels.ViewModels.Account
                 // Resets the flag set by the field and opt-in assignments above, so freshly loaded
                 // values do not enable save.
                 this.IsValueChanged = false;
+                this.IsCtaVisible = this.isCompleteNeeded;
                 SaveInfosCommand.RaiseCanExecuteChanged();
             }
         }

@@ -191,7 +191,15 @@ namespace TALNENOR.ViewModels.ViewModels.Home
             // window do not start a second load.
             oldStartDateTime = DateTimePickerDataContext.DateFilterStart;
             oldEndDateTime = DateTimePickerDataContext.DateFilterEnd;
-            Favorites = (await userLogic.GetFavorites(oldStartDateTime.ToLocalDateString(), oldEndDateTime.ToLocalDateString(), false)).Results;
+            var favoritesResponse = await userLogic.GetFavorites(oldStartDateTime.ToLocalDateString(), oldEndDateTime.ToLocalDateString(), false);
+
+            if (!favoritesResponse.IsSuccess)
+            {
+                DialogHelper.ShowErrorToast(favoritesResponse.FormattedErrorMessages);
+                return;
+            }
+
+            Favorites = favoritesResponse.Results;
         }
     }
 }

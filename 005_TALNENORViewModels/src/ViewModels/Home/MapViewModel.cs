@@ -327,6 +327,13 @@ namespace TALNENOR.ViewModels.ViewModels.Home
             Mvx.IoCProvider.Resolve<IMvxMessenger>().Unsubscribe<BookingDoneMessage>(bookingDoneSubscriptionToken);
             bookingDoneSubscriptionToken?.Dispose();
             bookingDoneSubscriptionToken = null;
+            // The end-of-booking timer would otherwise keep running this destroyed instance.
+            if (CheckBookingEndTimer != null)
+            {
+                CheckBookingEndTimer.Elapsed -= RaiseCheckingEndBookingTimerEvent;
+                CheckBookingEndTimer.Stop();
+                CheckBookingEndTimer = null;
+            }
 
 
             base.ViewDestroy(viewFinishing);
@@ -875,11 +882,12 @@ namespace TALNENOR.ViewModels.ViewModels.Home
             RefreshParkingsTimer.Elapsed += async (s, e) =>
             {
                 // The token is checked when the timer fires, not when it is created. A movement
-                // during the one-second wait therefore suppresses this load.
+                // during the one-second wait therefore suppresses this load; the timer stops
+                // either way.
+                (s as Timer).Stop();
+                (s as Timer).Dispose();
                 if (!cancellationToken.IsCancellationRequested)
                 {
-                    (s as Timer).Stop();
-                    (s as Timer).Dispose();
                     Console.WriteLine("WaitAndRefresh Call ApplyFilter");
                     await ApplyFilter(MapCenterPosition);
                 }

@@ -143,10 +143,10 @@ namespace TALNENOR.ViewModels.ViewModels.Parkings
                 if (await ParkingLogic.GetParking(CurrentParking?.Id, dateParameters, userLogic.FBUserId) is var suc && suc.IsSuccess)
                 {
                     CurrentParkingDetails = suc.Results;
-                    if (string.IsNullOrEmpty(CurrentParkingDetails?.Address?.AccessDescription))
+                    if (CurrentParkingDetails?.Address != null && string.IsNullOrEmpty(CurrentParkingDetails.Address.AccessDescription))
                     {
-                        // A default access text is put in place when the server sends none. This
-                        // assumes Address is not null.
+                        // A default access text is put in place when the server sends an address
+                        // without one.
                         CurrentParkingDetails.Address.AccessDescription = Content.Translations.Resources.ParkingDetail_Default_Access_Description;
                         RaisePropertyChanged(() => CurrentParkingDetails);
                     }
@@ -228,6 +228,9 @@ namespace TALNENOR.ViewModels.ViewModels.Parkings
                     {
                         if (await ParkingLogic.GetParkingPrice(CurrentParking?.Id, dateParameters, userLogic.FBUserId) is var suc && suc.IsSuccess)
                         {
+                            // A later date change has asked for its own price; this older answer
+                            // is dropped.
+                            if (dateParameters.StartDate != oldStartDateTime.ToLocalDateString() || dateParameters.EndDate != oldEndDateTime.ToLocalDateString()) return;
                             ParkingPrice parkingPrice = suc.Results;
                             CurrentParkingDetails.CalculedPrice = parkingPrice.CalculedPrice;
                             // Both objects are updated because the mini card binds to
