@@ -377,7 +377,7 @@ namespace TALNENOR.Tests
             {
                 Console.SetOut(console);
             }
-            Assert.Equal(withCoordinates, output.ToString().Contains("[maps] Parking Gare de Lyon at 48.8443,2.3744 (Transit)"));
+            Assert.Equal(withCoordinates, output.ToString().Contains("[maps] Parking Gare de Lyon at 48.8443,2.3744 (Driving)"));
             Assert.Equal(!withCoordinates, session.Dialogs.ToString().Contains("[toast] " + Resources.ItineraryError));
         }
 

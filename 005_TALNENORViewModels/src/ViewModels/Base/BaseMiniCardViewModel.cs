@@ -172,7 +172,7 @@ namespace TALNENOR.ViewModels.ViewModels.Base
 
                 var mapOptions = new MapLaunchOptions
                 {
-                    NavigationMode = NavigationMode.Transit,
+                    NavigationMode = NavigationMode.Driving,
                     Name = name
                 };
 
