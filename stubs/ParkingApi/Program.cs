@@ -103,9 +103,8 @@ api.MapPost("/user/{uid}/deletion_token", (HttpRequest req, string uid) =>
     store.RequestDeletion(store.Authorize(req, uid));
     return Http.Done("A confirmation mail has been sent");
 });
-// Declared with DELETE in IUserOwnerService although it reads: answers the profile, deletes nothing;
-// the interface sends no access token, so none is checked.
-api.MapDelete("/user/{uid}/ownerinfo", (string uid) => Http.Json(store.Profile(uid)));
+// Reads the owner's profile; the interface sends no access token, so none is checked.
+api.MapGet("/user/{uid}/ownerinfo", (string uid) => Http.Json(store.Profile(uid)));
 
 // Cars (ICarService).
 api.MapGet("/user/{uid}/cars", (HttpRequest req, string uid) => Http.Json(store.Cars(store.Authorize(req, uid))));

@@ -251,7 +251,9 @@ namespace TALNENOR.Tests
             using var session = new AppSession();
             var account = await SignUpToAccountTab(session, "owner@example.com");
             await session.WaitFor<AccountViewModel>(a => a.IsUserOwner);
-            Assert.Equal("owner@example.com", (await Mvx.IoCProvider.Resolve<IUserLogic>().GetOwnerInfos()).Results.Email);
+            var owner = await Mvx.IoCProvider.Resolve<IUserLogic>().GetOwnerInfos();
+            Assert.Empty(owner.ErrorMessages);
+            Assert.Equal("owner@example.com", owner.Results.Email);
             var output = new StringWriter();
             var standardOutput = Console.Out;
             Console.SetOut(output);

@@ -124,6 +124,20 @@ namespace TALNENOR.Tests
             await session.WaitFor<BlePairingViewModel>(p => p != pairing && p.IsSelectPlugVisible);
             Assert.Equal(posts + 3, CheckoutPosts());
             Assert.Null((await Mvx.IoCProvider.Resolve<IUserLogic>().GetDetailBooking(booked.Id)).Results.RechargeStartDate);
+
+            // A dot-decimal phone reads the powers alike, and a power of padding only as 0.
+            var culture = System.Globalization.CultureInfo.CurrentCulture;
+            System.Globalization.CultureInfo.CurrentCulture = System.Globalization.CultureInfo.GetCultureInfo("en-US");
+            try
+            {
+                var bodies = TALNENOR.ViewModels.Extensions.SynchroResultsExtension.ToCheckoutBodies(new SynchroResults { Resas = new List<SynchroResult>
+                    { new SynchroResult { MinMaxPower = "__14_220" }, new SynchroResult { MinMaxPower = "_____220" } } });
+                Assert.Equal(new[] { (1.4, 22.0), (0.0, 22.0) }, bodies.Select(b => (b.MinPower, b.MaxPower)));
+            }
+            finally
+            {
+                System.Globalization.CultureInfo.CurrentCulture = culture;
+            }
         }
 
         /// <summary>

@@ -16,7 +16,7 @@ namespace TALNENOR.Interop.Services
         /// <summary>
         /// The route parameter uid binds to the method parameter of the same name.
         /// </summary>
-        [Delete("/user/{uid}/ownerinfo")]
+        [Get("/user/{uid}/ownerinfo")]
         Task<UserInfo> GetOwnerInfos(string uid);
     }
 }

@@ -94,9 +94,9 @@ namespace TALNENOR.Logic.Service
         /// </summary>
         public async Task MakeRequestPostFile(string url, string userToken, System.Collections.Generic.Dictionary<string, HttpContent> parameters)
         {
-            var httpClient = new HttpClient();
+            using var httpClient = new HttpClient();
 
-            var form = new MultipartFormDataContent();
+            using var form = new MultipartFormDataContent();
             foreach (var parameter in parameters)
             {
                 // Each dictionary key becomes the form field name of its content.
@@ -106,7 +106,7 @@ namespace TALNENOR.Logic.Service
             httpClient.DefaultRequestHeaders.Add("user_token", userToken);
             try
             {
-                var response = await httpClient.PostAsync(url, form);
+                using var response = await httpClient.PostAsync(url, form);
                 var result = await response.Content.ReadAsStringAsync();
                 Console.WriteLine(result);
             }

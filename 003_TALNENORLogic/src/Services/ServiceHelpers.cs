@@ -98,7 +98,8 @@ namespace TALNENOR.Logic.Services
         {
             try
             {
-                var apiResponse = JsonConvert.DeserializeObject<Models.Entities.ApiResponse>(apiException.Content);
+                var apiResponse = JsonConvert.DeserializeObject<Models.Entities.ApiResponse>(apiException.Content)
+                    ?? throw new JsonSerializationException("Empty body");
                 response.ErrorMessages.Clear();
                 response.ErrorMessages.Add($"{apiResponse.Message} (Code :{apiResponse.Code})");
                 
@@ -124,7 +125,8 @@ namespace TALNENOR.Logic.Services
         {
             if (apiException.StatusCode == HttpStatusCode.Unauthorized)
             {
-                HandleApiResponse(apiException, ref response);
+                var handledResponse = response;
+                HandleApiResponse(apiException, ref handledResponse);
                 // Any server text is discarded so the user sees only the expired-token message.
                 response.ErrorMessages.Clear();
                 response.AddErrorMessage(Resources.ExpiredToken_Toast_Message);

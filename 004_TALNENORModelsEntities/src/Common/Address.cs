@@ -48,6 +48,6 @@ namespace TALNENOR.Models.Entities.Common
         public string AddressProofFile { get; set; }
 
         [JsonIgnore]
-        public string CompleteAddress => Street + " " + ZipCode + " " + City;
+        public string CompleteAddress => (string.IsNullOrEmpty(StreetNumber) ? "" : StreetNumber + " ") + Street + " " + ZipCode + " " + City;
     }
 }

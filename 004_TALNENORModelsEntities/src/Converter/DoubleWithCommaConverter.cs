@@ -16,9 +16,9 @@ namespace TALNENOR.Models.Entities.Converter
                 return (double)value;
             }
             double number = 0;
-            // Swaps dots for commas before parsing with the current culture; a failed parse, or
+            // Swaps commas for dots before parsing with the invariant culture; a failed parse, or
             // null, gives 0.
-            double.TryParse(value?.ToString()?.Replace('.', ','), out number);
+            double.TryParse(value?.ToString()?.Replace(',', '.'), System.Globalization.NumberStyles.Float, System.Globalization.CultureInfo.InvariantCulture, out number);
             return number;
         }
 

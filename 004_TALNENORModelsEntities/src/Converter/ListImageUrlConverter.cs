@@ -46,7 +46,7 @@ namespace TALNENOR.Models.Entities.Converter
 
         public override void WriteJson(JsonWriter writer, object value, JsonSerializer serializer)
         {
-            writer.WriteValue(value);
+            serializer.Serialize(writer, value);
         }
     }
 }

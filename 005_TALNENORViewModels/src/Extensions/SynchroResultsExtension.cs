@@ -38,10 +38,10 @@ namespace TALNENOR.ViewModels.Extensions
                         string maxPower = item.MinMaxPower.Substring(4, 4).Replace("_", "");
 
                         // The last digit becomes the decimal part, so "_110" gives "110" and then
-                        // "11,0". The comma is then read by double.TryParse under the current
-                        // culture.
-                        minPower = minPower.Insert(minPower.Length - 1, ",");
-                        maxPower = maxPower.Insert(maxPower.Length - 1, ",");
+                        // "11.0". The dot is then read by double.TryParse under the invariant
+                        // culture; a power of padding only gives "." and fails to parse.
+                        minPower = minPower.Insert(Math.Max(minPower.Length - 1, 0), ".");
+                        maxPower = maxPower.Insert(Math.Max(maxPower.Length - 1, 0), ".");
 
                         //Parse dates
 
@@ -72,11 +72,11 @@ namespace TALNENOR.ViewModels.Extensions
                         {
                             Console.WriteLine("Erreur lors de l'authentification Parsing Unplug End Date KO");
                         }
-                        if (!double.TryParse(minPower, out double minPowerParsed))
+                        if (!double.TryParse(minPower, System.Globalization.NumberStyles.Float, System.Globalization.CultureInfo.InvariantCulture, out double minPowerParsed))
                         {
                             Console.WriteLine("Erreur lors de l'authentification Parsing minPower KO");
                         }
-                        if (!double.TryParse(maxPower, out double maxPowerParsed))
+                        if (!double.TryParse(maxPower, System.Globalization.NumberStyles.Float, System.Globalization.CultureInfo.InvariantCulture, out double maxPowerParsed))
                         {
                             Console.WriteLine("Erreur lors de l'authentification Parsing maxPower KO");
                         }
