@@ -120,8 +120,13 @@ namespace TALNENOR.Tests
             Assert.Equal(car.FuelSelectionDropdown.Concat(car.PlugSelectionDropdown),
                 car.FuelSelectionDropdown.Select(t => t.FuelTextToType().FuelTypeToText()).Concat(car.PlugSelectionDropdown.Select(t => t.PlugTextToType().PlugTypeToText())));
             Assert.False(car.ValidateCommand.CanExecute(null));
+            // Before a choice the labels are empty; a choice updates them.
+            Assert.Equal((null, null), (car.FuelLabel, car.PlugLabel));
+            var raised = "";
+            car.PropertyChanged += (s, e) => raised += e.PropertyName + " ";
             car.FuelSelectedCommand.Execute(car.FuelSelectionDropdown[fuel]);
             car.PlugSelectedCommand.Execute(car.PlugSelectionDropdown[plug]);
+            Assert.Equal((true, true), (raised.Contains("FuelLabel"), raised.Contains("PlugLabel")));
             await car.ValidateCommand.ExecuteAsync();
             await session.WaitFor<MyCarsViewModel>(c => c.Items.Any(i => i.Model?.Name == name));
         }
@@ -135,6 +140,13 @@ namespace TALNENOR.Tests
         {
             using var session = new AppSession();
             var account = await SignUpToAccountTab(session);
+            // Without a car, the booking's picker left without a choice leaves no car.
+            var empty = await OpenBooking(session);
+            var change = empty.ChangeCarCommand.ExecuteAsync();
+            await (await session.WaitFor<MyCarsViewModel>()).CloseViewModelCommand.ExecuteAsync();
+            await change;
+            Assert.Null(empty.CarName);
+            empty.BackCommand.Execute(null);
             var closed = account.MyCarsCommand.ExecuteAsync();
             var cars = await session.WaitFor<MyCarsViewModel>();
             await AddCar(session, cars, "Zoe", 0, 1);

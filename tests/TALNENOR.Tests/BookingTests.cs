@@ -11,14 +11,17 @@ using TALNENOR.Models.Entities.Account;
 using TALNENOR.Models.Entities.Booking;
 using TALNENOR.Models.Entities.Booking.Parameters;
 using TALNENOR.Models.Entities.Cars;
+using TALNENOR.Models.Entities.Parkings;
 using TALNENOR.Models.Enum;
 using TALNENOR.ViewModels.Extensions;
 using TALNENOR.ViewModels.Helpers;
+using TALNENOR.ViewModels.Parameters;
 using TALNENOR.ViewModels.ViewModels.Account;
 using TALNENOR.ViewModels.ViewModels.Base;
 using TALNENOR.ViewModels.ViewModels.Bluetooth;
 using TALNENOR.ViewModels.ViewModels.Booking;
 using TALNENOR.ViewModels.ViewModels.Cars;
+using TALNENOR.ViewModels.ViewModels.Common;
 using TALNENOR.ViewModels.ViewModels.Common.Modal;
 using TALNENOR.ViewModels.ViewModels.Home;
 using Xunit;
@@ -182,6 +185,8 @@ namespace TALNENOR.Tests
             var booking = await OpenBooking(session, "3", DateTime.Now);
             Assert.Equal(("2,20€", "Zoé"), (booking.PriceLabel, booking.CarName));
             Assert.Equal(new[] { Resources.Booking_AddNewPaymentWay }, booking.UserPayementWay.Select(c => c.Name));
+            // The bookings tab's view goes and comes back: the tab still follows the booking.
+            session.Tabs.Reservation.ViewDestroy(false);
 
             await booking.ConfirmCommand.ExecuteAsync();
             await LoadPaymentPage(booking);
@@ -193,6 +198,11 @@ namespace TALNENOR.Tests
             await Release(map.BookingInfo.Id);
             booking.BackCommand.Execute(null);
             await session.WaitFor<MapViewModel>();
+
+            // A late car park keeps a chosen end a day and a half hour after the start.
+            var late = new BookingLayerParameters { Parking = new ParkingPreview { Id = "3", Status = ParkingStatus.EnRetard, WaitTime = 15 }, Dates = new DateTimePickerDataContext(Day(1, 10), Day(2, 10).AddMinutes(30)) };
+            _ = session.Navigation.Navigate<BookingViewModel, BookingLayerParameters>(late);
+            Assert.Equal(Day(2, 10).AddMinutes(30), (await session.WaitFor<BookingViewModel>()).DateTimePickerDataContext.DateFilterEnd);
         }
 
         /// <summary>
@@ -331,6 +341,10 @@ namespace TALNENOR.Tests
             Assert.Equal((title, status == BookingStatus.ToComeUp, status == BookingStatus.InProgress), (detail.PageTitle, detail.IsToComeUpVisible, detail.IsInProgressVisible));
             Assert.Equal(($"{Resources.DetailReservation_Station_Label} 1", "2,20€", $"{Resources.DetailReservation_Prolongation} +1h", "2,20€", "4,40€"),
                 (detail.StationId, detail.AdditionalBookingPrice, detail.AdditionalProlongationWording, detail.AdditionalProlongationPrice, detail.TotalCost));
+            // A detail the server cannot give says so.
+            _ = session.Navigation.Navigate<BookingDetailViewModel, string, Models.Entities.Common.BoolParam>("0");
+            await session.WaitFor<BookingDetailViewModel>(d => d != detail && d.IsNotBusy);
+            Assert.Contains("Booking not found", session.Dialogs.ToString());
             await Release(id);
         }
 

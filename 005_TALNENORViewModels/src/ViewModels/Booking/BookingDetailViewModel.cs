@@ -149,10 +149,10 @@ namespace TALNENOR.ViewModels.ViewModels.Booking
 
         /// <summary>
         /// The comma is swapped for a dot before an invariant-culture parse, so "12,50" and "12.50"
-        /// both give 12.5. With no booking loaded the value is 0.
+        /// both give 12.5. With no booking loaded, or no original price, the value is 0.
         /// </summary>
         private double OriginalPrice
-            => double.Parse(Booking?.OriginalPrice.Replace(",", ".") ?? "0", CultureInfo.InvariantCulture);
+            => double.Parse(Booking?.OriginalPrice?.Replace(",", ".") ?? "0", CultureInfo.InvariantCulture);
 
         private double AdditionalPenaltyCost
             => additionalPenaltyCost?.Price ?? 0;
@@ -293,6 +293,10 @@ namespace TALNENOR.ViewModels.ViewModels.Booking
 
                     await RaisePropertyChanged(() => StationId);
                     await RaisePropertyChanged(() => HasStationPublicId);
+                }
+                else if (!res.HandleGenericErrors())
+                {
+                    DialogHelper.ShowErrorToast(res.FormattedErrorMessages);
                 }
 
                 // This also runs when loading failed. A null status falls to the default title,

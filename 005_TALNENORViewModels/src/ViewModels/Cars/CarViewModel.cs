@@ -60,11 +60,11 @@ namespace TALNENOR.ViewModels.ViewModels.Cars
 
         #region specific properties
         /// <summary>
-        /// Fuel and Plug hold enum member names, not display text; Enum.Parse throws if the value
-        /// is empty or unknown, as it is for a new car before a choice is made.
+        /// Fuel and Plug hold enum member names, not display text; a value that is empty or unknown,
+        /// as it is for a new car before a choice is made, gives no label.
         /// </summary>
-        public string FuelLabel => CarSelectionExtension.FuelTypeToText((FuelType)Enum.Parse(typeof(FuelType), Fuel.TextFieldValue));
-        public string PlugLabel => CarSelectionExtension.PlugTypeToText((PlugType)Enum.Parse(typeof(PlugType), Plug.TextFieldValue));
+        public string FuelLabel => Enum.TryParse(Fuel.TextFieldValue, out FuelType fuelType) ? CarSelectionExtension.FuelTypeToText(fuelType) : null;
+        public string PlugLabel => Enum.TryParse(Plug.TextFieldValue, out PlugType plugType) ? CarSelectionExtension.PlugTypeToText(plugType) : null;
         #endregion
 
         /// <summary>
@@ -151,6 +151,10 @@ namespace TALNENOR.ViewModels.ViewModels.Cars
         private void OnTextFieldChanged(object sender, PropertyChangedEventArgs e)
         {
             ValidateCommand.RaiseCanExecuteChanged();
+            if (sender == Fuel)
+                RaisePropertyChanged(() => FuelLabel);
+            if (sender == Plug)
+                RaisePropertyChanged(() => PlugLabel);
         }
 
         private bool ValidateCommandCanExecute()

@@ -151,6 +151,11 @@ namespace TALNENOR.ViewModels.ViewModels.Cars
                         }
                     }
                 }
+                else if (expectingSelectedCard)
+                {
+                    // The car already in use is returned as it is.
+                    await CloseViewModelCommand.ExecuteAsync(null);
+                }
             }
         }
         #endregion

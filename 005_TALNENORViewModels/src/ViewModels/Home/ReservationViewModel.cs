@@ -235,11 +235,15 @@ namespace TALNENOR.ViewModels.ViewModels.Home
 
         public override void ViewDestroy(bool viewFinishing = true)
         {
-            // Unsubscribe before the base teardown. Clearing the field leaves nothing to dispose
-            // on a later call.
-            Mvx.IoCProvider.Resolve<IMvxMessenger>().Unsubscribe<BookingDoneMessage>(bookingDoneSubscriptionToken);
-            bookingDoneSubscriptionToken?.Dispose();
-            bookingDoneSubscriptionToken = null;
+            // Unsubscribe before the base teardown, only when the screen goes for good: Initialize
+            // does not run again for a view that comes back. Clearing the field leaves nothing to
+            // dispose on a later call.
+            if (viewFinishing && bookingDoneSubscriptionToken != null)
+            {
+                Mvx.IoCProvider.Resolve<IMvxMessenger>().Unsubscribe<BookingDoneMessage>(bookingDoneSubscriptionToken);
+                bookingDoneSubscriptionToken?.Dispose();
+                bookingDoneSubscriptionToken = null;
+            }
             base.ViewDestroy(viewFinishing);
         }
 
@@ -262,7 +266,7 @@ namespace TALNENOR.ViewModels.ViewModels.Home
             if (oldBookingResponse.IsSuccess)
             {
                 var pastBookingsPreview = oldBookingResponse.Results.Parkings;
-                PassedBookings = pastBookingsPreview.ToViewModels<BookingPreview, ReservationItemViewModel>();
+                PassedBookings = pastBookingsPreview?.ToViewModels<BookingPreview, ReservationItemViewModel>();
             }
             else
             {
@@ -405,7 +409,7 @@ namespace TALNENOR.ViewModels.ViewModels.Home
                     {
                         var pastBookingsPreview = oldBookingResponse.Results.Parkings;
                         PassedBookings =
-                          pastBookingsPreview.ToViewModels<BookingPreview, ReservationItemViewModel>();
+                          pastBookingsPreview?.ToViewModels<BookingPreview, ReservationItemViewModel>();
                     }
                     else
                     {
@@ -432,7 +436,7 @@ namespace TALNENOR.ViewModels.ViewModels.Home
                         var localToComeUpBookings = toComeUpBookings?.Where(i => i.IsBookingInProgress).ToList()
                             ?? new List<ReservationItemViewModel>();
 
-                        localToComeUpBookings.AddRange(toComeUpBookingsPreview);
+                        localToComeUpBookings.AddRange(toComeUpBookingsPreview ?? new List<ReservationItemViewModel>());
                         localToComeUpBookings.ForEachItem(i => i.Parent = this);
 
                         ToComeUpBookings = localToComeUpBookings;

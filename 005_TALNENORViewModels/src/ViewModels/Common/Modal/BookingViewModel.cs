@@ -235,10 +235,11 @@ namespace TALNENOR.ViewModels.ViewModels.Common.Modal
         {
             get
             {
-                // The placeholder text is put first here. UserPayementWay already ends with a
-                // placeholder, so once wordings are set this list holds that text twice.
+                // The placeholder text is put first here only while the wordings lack it;
+                // UserPayementWay already ends with a placeholder, and the wordings follow it.
                 var with = this.CardsActionDropdownWordings != null ? new List<string>(this.CardsActionDropdownWordings) : new List<string>() { };
-                with.Insert(0, Resources.Booking_AddNewPaymentWay);
+                if (!with.Contains(Resources.Booking_AddNewPaymentWay))
+                    with.Insert(0, Resources.Booking_AddNewPaymentWay);
                 return with;
             }
         }
@@ -303,10 +304,9 @@ namespace TALNENOR.ViewModels.ViewModels.Common.Modal
             DateTime newDateStart = parameter.Dates.DateFilterStart.AddMinutes(waitTime);
             newDateStart = DateHelper.GetRoundedStartDateTime(newDateStart);
             DateTime newDateEnd = parameter.Dates.DateFilterEnd;
-            // TimeSpan.Hours is only the hour part of the span, not the total hours. A span of 1
-            // day 0h30 gives 0, so the end is reset here too. A negative span also counts as less
-            // than one hour.
-            if (parameter.Dates.DateFilterEnd.Subtract(newDateStart).Hours < 1 )
+            // The whole span counts, so a span of 1 day 0h30 keeps its end. A negative span also
+            // counts as less than one hour.
+            if (parameter.Dates.DateFilterEnd.Subtract(newDateStart).TotalHours < 1 )
             {
                 newDateEnd = DateHelper.GetDefaultEndDateTime(newDateStart);
                 // This rounds the default end up to the next picker step. For example, with a
@@ -394,7 +394,7 @@ namespace TALNENOR.ViewModels.ViewModels.Common.Modal
                     {
                         // The last-used card is looked up in the fresh user info by Id, so a card
                         // removed since then is not reselected.
-                        var item = userinfo.PaymentWays.Where(p=>p.Id == lastPaymentUsed.Id).FirstOrDefault();
+                        var item = userinfo.PaymentWays?.Where(p=>p.Id == lastPaymentUsed.Id).FirstOrDefault();
                         if (item != null)
                         {
                             Console.WriteLine($@"Booking Last payment used found {item.Name}");
@@ -467,6 +467,11 @@ namespace TALNENOR.ViewModels.ViewModels.Common.Modal
             {
                 if (IsExtendContext)
                 {
+                    if (bookingPreviewContext == null)
+                    {
+                        DialogHelper.ShowErrorToast(Resources.Error_Missing_Booking_information);
+                        return;
+                    }
                     var response = await this.userLogic.PostExtendBooking(bookingPreviewContext.Id, ExtendTime);
                     if (!response.IsSuccess)
                     {
@@ -579,7 +584,7 @@ namespace TALNENOR.ViewModels.ViewModels.Common.Modal
                 using (var busyContext = this.StartBusyContext())
                 {
                     Car = await this.userLogic.GetLastCarUsed();
-                    CarName = Car.Name;
+                    CarName = Car?.Name;
                 }
             }
         }
@@ -598,7 +603,7 @@ namespace TALNENOR.ViewModels.ViewModels.Common.Modal
 
         private async Task UpdatePriceCommandExecute()
         {
-            if (IsExtendContext)
+            if (IsExtendContext && bookingPreviewContext != null)
             {
                 // When extending, the price is requested from the current end of the booking up to
                 // that end plus ExtendTime minutes. If EndDate does not parse, endDate stays
