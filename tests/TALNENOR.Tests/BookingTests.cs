@@ -185,7 +185,8 @@ namespace TALNENOR.Tests
             var booking = await OpenBooking(session, "3", DateTime.Now);
             Assert.Equal(("2,20€", "Zoé"), (booking.PriceLabel, booking.CarName));
             Assert.Equal(new[] { Resources.Booking_AddNewPaymentWay }, booking.UserPayementWay.Select(c => c.Name));
-            // The bookings tab's view goes and comes back: the tab still follows the booking.
+            // The map's and the bookings tab's views go and come back: the tabs still follow the booking.
+            session.Tabs.Map.ViewDestroy(false);
             session.Tabs.Reservation.ViewDestroy(false);
 
             await booking.ConfirmCommand.ExecuteAsync();

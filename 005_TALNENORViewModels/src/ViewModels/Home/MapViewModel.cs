@@ -321,12 +321,17 @@ namespace TALNENOR.ViewModels.ViewModels.Home
 
         public override void ViewDestroy(bool viewFinishing = true)
         {
-            dateTimeChangedEventSubscription?.Dispose();
-            dateTimeChangedEventSubscription = null;
-            // unsubscribe
-            Mvx.IoCProvider.Resolve<IMvxMessenger>().Unsubscribe<BookingDoneMessage>(bookingDoneSubscriptionToken);
-            bookingDoneSubscriptionToken?.Dispose();
-            bookingDoneSubscriptionToken = null;
+            // Only when the screen goes for good: Initialize does not run again for a view that
+            // comes back.
+            if (viewFinishing && bookingDoneSubscriptionToken != null)
+            {
+                dateTimeChangedEventSubscription?.Dispose();
+                dateTimeChangedEventSubscription = null;
+                // unsubscribe
+                Mvx.IoCProvider.Resolve<IMvxMessenger>().Unsubscribe<BookingDoneMessage>(bookingDoneSubscriptionToken);
+                bookingDoneSubscriptionToken?.Dispose();
+                bookingDoneSubscriptionToken = null;
+            }
             // The end-of-booking timer would otherwise keep running this destroyed instance.
             if (CheckBookingEndTimer != null)
             {
