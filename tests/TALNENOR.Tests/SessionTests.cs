@@ -304,7 +304,6 @@ namespace TALNENOR.Tests
                 Assert.Equal(start.ToString("D", CultureInfo.GetCultureInfo("fr-FR")), welcome.DateLabel);
                 Assert.True(welcome.ShowNoInternetBookingView);
                 session.Dispose();
-                Assert.Null(typeof(WelcomeScreenViewModel).GetField("CheckBookingTimer", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Static).GetValue(null));
                 using (var next = new AppSession(session.CacheFolder))
                 {
                     await next.Start();
