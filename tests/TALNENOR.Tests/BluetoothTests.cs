@@ -195,7 +195,7 @@ namespace TALNENOR.Tests
             async Task<string> Answer(ICommand command)
             {
                 command.Execute(null);
-                var sent = BluetoothBLEHandler.InstructionsSentStack.Peek();
+                var sent = BluetoothBLEHandler.InstructionsSentStack.First();
                 await session.WaitFor<BleViewModel>(b => sent.HasResponse && b.PingCommand.CanExecute(null));
                 return sent.Content;
             }

@@ -13,7 +13,7 @@ using Plugin.BluetoothLE;
 using Plugin.Geolocator;
 using Refit;
 using System;
-using System.Collections.Generic;
+using System.Collections.Concurrent;
 using System.Linq;
 using System.Reactive.Linq;
 using System.Text;
@@ -29,7 +29,8 @@ namespace TALNENOR.ViewModels.Helpers
 		private static IGattCharacteristic WritableCharacteristic, ReadableCharacteristic;
 		private static string IOSWrongDeviceName = "WattPark";
 
-		public static Stack<BleInstructionWithResponse> InstructionsSentStack = new Stack<BleInstructionWithResponse>();
+		// Written from the caller's thread and read on the BLE thread, hence a concurrent stack.
+		public static ConcurrentStack<BleInstructionWithResponse> InstructionsSentStack = new ConcurrentStack<BleInstructionWithResponse>();
 
 		private static Mutex mutex = new Mutex();
 
@@ -272,8 +273,7 @@ namespace TALNENOR.ViewModels.Helpers
 		{
 			// Clearing the stack also resets the per-kind retry count used in
 			// HandleInstructionWithoutResponse.
-			lock (InstructionsSentStack)
-				InstructionsSentStack.Clear();
+			InstructionsSentStack.Clear();
 			DeviceServiceDiscoverSubscription?.Dispose();
 			DeviceServiceDiscoverSubscription = null;
 			EnableNotificationsSubscription?.Dispose();
@@ -341,8 +341,7 @@ namespace TALNENOR.ViewModels.Helpers
 			var bleInstruction = new BleInstructionWithResponse(wholeMessage, instruction);
 			// The instruction is pushed before the write, so a reply arriving at once can still be
 			// matched to it; a failed write takes the entry off again.
-			lock (InstructionsSentStack)
-				InstructionsSentStack.Push(bleInstruction);
+			InstructionsSentStack.Push(bleInstruction);
 			var writeBytes = Encoding.ASCII.GetBytes(wholeMessage);
 
 			Console.WriteLine($"[Bluetooth] {DateTime.Now.ToString("HH:mm:ss")} Sending {instruction} : {wholeMessage}");
@@ -357,9 +356,8 @@ namespace TALNENOR.ViewModels.Helpers
 			{
 				Console.WriteLine($"[Bluetooth] Error when writing {e}");
 				BLELogHelper.LogLine($"Error when writing {e}");
-				lock (InstructionsSentStack)
-					if (InstructionsSentStack.Count > 0 && InstructionsSentStack.Peek() == bleInstruction)
-						InstructionsSentStack.Pop();
+				if (InstructionsSentStack.TryPeek(out var top) && top == bleInstruction)
+					InstructionsSentStack.TryPop(out _);
 			}
 		}
 
@@ -455,9 +453,7 @@ namespace TALNENOR.ViewModels.Helpers
 
 				// Stack enumeration runs from the newest push to the oldest, so LastOrDefault
 				// picks the oldest instruction that still has no response.
-				BleInstructionWithResponse currentInstruction;
-				lock (InstructionsSentStack)
-					currentInstruction = InstructionsSentStack?.LastOrDefault(i => i.HasResponse == false);
+				var currentInstruction = InstructionsSentStack?.LastOrDefault(i => i.HasResponse == false);
 
 				HandleInstructionWithoutResponse(currentInstruction, result);
 			}
@@ -525,10 +521,7 @@ namespace TALNENOR.ViewModels.Helpers
 				if (bleInstruction.GetResponse(ref isError))
 				{
 					// Delai de 1 sec avant de reessayer l'envoie de l'instruction
-					int sentOfKind;
-					lock (InstructionsSentStack)
-						sentOfKind = InstructionsSentStack.Count(i => i.InstructionKind == bleInstruction.InstructionKind);
-					if (isError == BleResponse.BadToken && sentOfKind < 100)
+					if (isError == BleResponse.BadToken && InstructionsSentStack.Count(i => i.InstructionKind == bleInstruction.InstructionKind) < 100)
 					{
 						// The resend reuses the stored message text, which holds the token value
 						// from the time it was first formatted.
