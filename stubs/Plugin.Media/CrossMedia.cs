@@ -13,10 +13,11 @@ namespace Plugin.Media.Abstractions
         public string Name { get; set; }
     }
 
-    public class MediaFile
+    public class MediaFile : IDisposable
     {
         public MediaFile(string path) => Path = path;
         public string Path { get; }
+        public void Dispose() { }
     }
 
     public interface IMedia

@@ -33,7 +33,7 @@ namespace TALNENOR.Logic.User
         /// The texts the sign-up screen compares, as the identity SDK reported them.
         /// </summary>
         const string EmailAlreadyInUse = "ERROR_EMAIL_ALREADY_IN_USE";
-        const string NetworkError = "etwork error (such as timeout, interrupted connection or unreachable host) has occurred.";
+        const string NetworkError = "A network error (such as timeout, interrupted connection or unreachable host) has occurred.";
         const int BookingsPageSize = 20;
 
         readonly IServiceLogic serviceLogic;

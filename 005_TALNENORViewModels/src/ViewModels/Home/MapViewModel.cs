@@ -429,6 +429,7 @@ namespace TALNENOR.ViewModels.ViewModels.Home
             }
             catch (Exception ex)
             {
+                DialogHelper.ShowErrorToast(Resources.Error_General_Message);
             }
         }
 
@@ -449,6 +450,7 @@ namespace TALNENOR.ViewModels.ViewModels.Home
                 }
                 catch (Exception ex)
                 {
+                    DialogHelper.ShowErrorToast(Resources.Error_General_Message);
                 }
             }
         }

@@ -212,7 +212,7 @@ namespace TALNENOR.ViewModels.ViewModels.Onboarding
             {
                 EmailText.SetCustomErrorLabel(Resources.CreateAccountAlreadyUsedEmailError);
             }
-            else if (resultFB.FormattedErrorMessages == "etwork error (such as timeout, interrupted connection or unreachable host) has occurred.")
+            else if (resultFB.FormattedErrorMessages == "A network error (such as timeout, interrupted connection or unreachable host) has occurred.")
             {
                 DialogHelper.ShowErrorToast(Resources.NoNetworkError);
             }

@@ -104,7 +104,7 @@ namespace TALNENOR.ViewModels.ViewModels.Common.Modal {
           return;
         }
 
-        var file = await CrossMedia.Current.TakePhotoAsync(new StoreCameraMediaOptions {
+        using var file = await CrossMedia.Current.TakePhotoAsync(new StoreCameraMediaOptions {
           Name = "photo_" + DateTime.Now.ToString("yyyyMMddHHmmss") + ".jpg",
         });
 
