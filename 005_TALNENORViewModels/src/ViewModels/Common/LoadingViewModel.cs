@@ -159,11 +159,14 @@ namespace TALNENOR.ViewModels.ViewModels.Common
         {
             var pendingResult = await userLogic.GetPendingBookings();
             var toComeResult = await userLogic.GetNearestToComeBookings();
-            // Each list is replaced only when its call succeeded, so a failed call keeps the one
-            // stored before.
+            // Each list, and its cache entry, is replaced only when its call succeeded, so a failed
+            // call keeps the one stored before. The old entry is removed before saving so the cache
+            // holds only this load's list.
             if (pendingResult.IsSuccess)
             {
                 userLogic.PendingBookings = pendingResult.Results?.Parkings;
+                CacheHandler.RemoveCache<List<TALNENOR.Models.Entities.Booking.BookingPreview>>(CacheKeys.UserBookings);
+                await CacheHandler.Save(CacheKeys.UserBookings, userLogic.PendingBookings);
             }
             else
             {
@@ -173,23 +176,12 @@ namespace TALNENOR.ViewModels.ViewModels.Common
             if (toComeResult.IsSuccess)
             {
                 userLogic.ToComeBookings = toComeResult.Results?.Parkings;
+                CacheHandler.RemoveCache<List<TALNENOR.Models.Entities.Booking.BookingPreview>>(CacheKeys.ComingSoonUserBookings);
+                await CacheHandler.Save(CacheKeys.ComingSoonUserBookings, userLogic.ToComeBookings);
             }
             else
             {
                 toComeResult.HandleGenericErrors();
-            }
-
-            // Old entries are removed before saving so the cache holds only this load's lists; a
-            // failed call leaves its cached list as it was.
-            if (pendingResult.IsSuccess)
-            {
-                CacheHandler.RemoveCache<List<TALNENOR.Models.Entities.Booking.BookingPreview>>(CacheKeys.UserBookings);
-                await CacheHandler.Save(CacheKeys.UserBookings, userLogic.PendingBookings);
-            }
-            if (toComeResult.IsSuccess)
-            {
-                CacheHandler.RemoveCache<List<TALNENOR.Models.Entities.Booking.BookingPreview>>(CacheKeys.ComingSoonUserBookings);
-                await CacheHandler.Save(CacheKeys.ComingSoonUserBookings, userLogic.ToComeBookings);
             }
 
             // True only when both booking calls succeed.
