@@ -99,7 +99,7 @@ namespace TALNENOR.Logic.Parkings
         {
             // May be null when the address lookup fails on all three tries; the body is still
             // sent.
-            var ip = await PublicIPFetcher.GetPublicIPFetcher();
+            var ip = await PublicIPFetcher.GetPublicIP();
             DateTime date = DateTime.Now;
             // Marked Local so the "o" format writes the device's UTC offset, for example
             // 2024-05-01T10:00:00.0000000+02:00.

@@ -12,7 +12,7 @@ namespace TALNENOR.Logic.Services
         /// Tries up to three times and returns null if every attempt throws; callers must accept a
         /// null address.
         /// </summary>
-        public static async Task<string> GetPublicIPFetcher()
+        public static async Task<string> GetPublicIP()
         {
             int count = 0;
             int maxTries = 3;

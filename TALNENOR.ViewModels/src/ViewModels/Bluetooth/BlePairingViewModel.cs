@@ -260,7 +260,7 @@ namespace TALNENOR.ViewModels.ViewModels.Bluetooth
             }
             else
             {
-                walletIp = await PublicIPFetcher.GetPublicIPFetcher();
+                walletIp = await PublicIPFetcher.GetPublicIP();
             }
         }
 

@@ -212,7 +212,7 @@ namespace TALNENOR.ViewModels.ViewModels.Common
         private async Task HandlePendingCheckoutCase()
         {
             var ip =
-                await PublicIPFetcher.GetPublicIPFetcher();
+                await PublicIPFetcher.GetPublicIP();
 
             if (!string.IsNullOrEmpty(ip))
             {
