@@ -104,7 +104,7 @@ namespace TALNENOR.Logic.Parkings
             // Marked Local so the "o" format writes the device's UTC offset, for example
             // 2024-05-01T10:00:00.0000000+02:00.
             date = DateTime.SpecifyKind(date, DateTimeKind.Local);
-            CheckoutBody sc = new CheckoutBody()
+            CheckoutBody checkoutBody = new CheckoutBody()
             {
                 BookingId = bookingId,
                 StartDate = date.ToString("o"),
@@ -115,7 +115,7 @@ namespace TALNENOR.Logic.Parkings
                 CalendarPower = calendarPower,
                 Energy = energy
             };
-            return await PostSynchroResults(fbtoken, parkingId, stationId, new List<CheckoutBody>() {sc});
+            return await PostSynchroResults(fbtoken, parkingId, stationId, new List<CheckoutBody>() {checkoutBody});
         }
     }
 }

@@ -114,7 +114,7 @@ namespace TALNENOR.Logic.Services
             }
             catch (Exception e)
             {
-                Console.WriteLine("HandleBookingApiResponse failed to deserialize " + e.Message);
+                Console.WriteLine("HandleApiResponse failed to deserialize " + e.Message);
             }
         }
 
