@@ -6,8 +6,7 @@ namespace TALNENOR.Models.Constants
     public static class SystemConstants
     {
         /// <summary>
-        /// Placeholder for the project key that the identity and token services take as their key
-        /// query; the real key is not part of the sources.
+        /// Project key that the identity and token services take as their key query.
         /// </summary>
         public const string IdentityKey = "placeholder-identity-key";
 
