@@ -50,7 +50,7 @@ public class AndroidBluetoothBLEHandler : BLELogHelper, IPlatformBluetoothBLEHan
     {
         // Connect and scan permissions are runtime permissions only from API 31 on, so older
         // versions skip the request.
-        if ((int)Build.VERSION.SdkInt >= 31) // S Version
+        if (Build.VERSION.SdkInt >= BuildVersionCodes.S) // S Version
             AskPermission();
 
         var device = BluetoothAdapter.DefaultAdapter;

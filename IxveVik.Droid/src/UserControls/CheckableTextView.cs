@@ -60,9 +60,9 @@ public class CheckableTextView : TextView
         if (BoldWhenChecked)
             View.MergeDrawableStates(drawableState, new int[] { Resource.Attribute.state_bold_when_checked});
 
-        // 16842913 is used here as the selected-state attribute id; when HandleStateSelected is
+        // StateSelected is used here as the selected-state attribute id; when HandleStateSelected is
         // on, checked follows it without going through the Checked setter.
-        if (HandleStateSelected && drawableState.Contains(16842913)) 
+        if (HandleStateSelected && drawableState.Contains(Android.Resource.Attribute.StateSelected)) 
         {
             isChecked = true;
             UpdateTextStyle();

@@ -633,7 +633,7 @@ namespace IxveVik.Droid.Views.Home
             LocationRequest locationRequest = LocationRequest.Create();
             // A priority of 100 is the high-accuracy level, which makes the settings check ask for
             // GPS.
-            locationRequest.SetPriority(100);
+            locationRequest.SetPriority(LocationRequest.PriorityHighAccuracy);
             locationRequest.SetInterval(10 * 1000);
             locationRequest.SetFastestInterval(5 * 1000);
             LocationSettingsRequest.Builder builder = new LocationSettingsRequest.Builder().AddLocationRequest(locationRequest);

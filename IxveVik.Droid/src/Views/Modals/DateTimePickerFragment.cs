@@ -131,7 +131,7 @@ namespace IxveVik.Droid.Views.Modals
 
 			// DatePicker.MaxDate is in milliseconds since the Unix epoch, so the span from
 			// 1970-01-01 is converted, e.g. one day after the epoch gives 86400000.
-			datePicker.MaxDate = (long)(maxDate - new DateTime(1970, 1, 1)).TotalMilliseconds;
+			datePicker.MaxDate = (long)(maxDate - DateTime.UnixEpoch).TotalMilliseconds;
 
 			hourPicker.ValueChanged += DatePickerMinutesChanged;
 			minutesPicker.ValueChanged += DatePickerMinutesChanged;

@@ -151,7 +151,7 @@ namespace IxveVik.Droid.Views.Modals
 		public override void OnActivityResult(int requestCode, int resultCode, Intent data)
 		{
 			// -1 is Activity.RESULT_OK; cancelled picks are ignored.
-			if (requestCode == PickFileResultCode && resultCode == -1)
+			if (requestCode == PickFileResultCode && resultCode == (int)Android.App.Result.Ok)
 				OnIntentResult(data);
 			base.OnActivityResult(requestCode, resultCode, data);
 		}
