@@ -29,7 +29,7 @@ namespace IxveVik.Droid.Bindings
         {
             if (!string.IsNullOrEmpty(value))
             {
-                var webView = Target as WebView;
+                var webView = Target;
                 webView.Settings.JavaScriptEnabled = true;
                 // fragment holds the text from the first '#' to the end, including the '#'. It is
                 // empty when the value has no '#'.

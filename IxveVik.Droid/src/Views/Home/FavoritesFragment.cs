@@ -13,7 +13,7 @@ namespace IxveVik.Droid.Views.Home
         /// </summary>
         public override void FragmentAppeared()
         {
-            (ViewModel as IManualLoadingViewModel)?.Load();
+            ViewModel?.Load();
         }
     }
 }

@@ -55,7 +55,7 @@ namespace IxveVik.Droid.Views.Home
                 // through their view model.
                 if (!(baseViewModel is LoadingViewModel))
                 {
-                    (mvxModalFragment.ViewModel as BaseViewModel)?.CloseViewModelCommand?.Execute();
+                    baseViewModel.CloseViewModelCommand?.Execute();
                     return;
                 }
             }

@@ -452,14 +452,14 @@ namespace IxveVik.Droid.Views.Home
                 // change raised off the UI thread.
                 MainThread.BeginInvokeOnMainThread(() =>
                 {
-                    MoveCameraTo((double)ViewModel.UserPosition.Latitude, (double)ViewModel.UserPosition.Longitude, (float)ViewModel.InitMapZoom);
+                    MoveCameraTo(ViewModel.UserPosition.Latitude, ViewModel.UserPosition.Longitude, ViewModel.InitMapZoom);
                 });
             }
             else
             {
                 // Without a known user position, the map centres on the configured default
                 // location.
-                MoveCameraTo(ConfigurationProvider.DefaultMapGeolocationLatitude, ConfigurationProvider.DefaultMapGeolocationLongitude, (float)ViewModel.InitMapZoom);
+                MoveCameraTo(ConfigurationProvider.DefaultMapGeolocationLatitude, ConfigurationProvider.DefaultMapGeolocationLongitude, ViewModel.InitMapZoom);
             }
         }
         

@@ -89,7 +89,7 @@ namespace IxveVik.Droid.Views.Modals
             if (extendSpinner != null)
             {
                 extendSpinner.ItemSelected += ObjectExtendSpinnerItemSelected;
-                extendSpinner.Adapter = new ArrayAdapter<string>(this.Context, Resource.Layout.simple_extend_title, (IList<string>)ViewModel?.ExtendBookingTime);
+                extendSpinner.Adapter = new ArrayAdapter<string>(this.Context, Resource.Layout.simple_extend_title, ViewModel?.ExtendBookingTime);
             }
 
             if (endTimeTextView != null)

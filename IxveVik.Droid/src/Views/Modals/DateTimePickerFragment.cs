@@ -341,9 +341,8 @@ namespace IxveVik.Droid.Views.Modals
 			for (var i = 0; i < minutesPicker.ChildCount; i++)
 			{
 				var child = minutesPicker.GetChildAt(i);
-				if (child is EditText)
+				if (child is EditText editText)
 				{
-					var editText = (EditText)child;
 					editText.InputType = Android.Text.InputTypes.ClassNumber;
 				}
     		}

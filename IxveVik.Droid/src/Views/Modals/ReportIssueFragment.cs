@@ -140,7 +140,7 @@ namespace IxveVik.Droid.Views.Modals
 				// A cancelled or empty result yields a null Uri here; any failure in path lookup
 				// or handling is logged, not rethrown.
 				var realPath = FilePickerHelper.GetUriRealPathAboveKitkat(this.Context, data?.Data);
-				(ViewModel as IFilePickerViewModel)?.HandleFile(realPath);
+				ViewModel?.HandleFile(realPath);
 			}
 			catch (Exception ex)
 			{
