@@ -738,7 +738,6 @@ public static class FilePickerHelper
     private static string GetDriveFilePath(Uri uri, Context context)
     {
 
-        Uri returnUri = uri;
         ICursor returnCursor = null;
         File file = null;
         System.IO.Stream inputStream = null;
@@ -746,7 +745,7 @@ public static class FilePickerHelper
 
         try
         {
-            returnCursor = context.ContentResolver.Query(returnUri, null, null, null, null);
+            returnCursor = context.ContentResolver.Query(uri, null, null, null, null);
 
             int nameIndex = returnCursor.GetColumnIndex("_display_name");
             int sizeIndex = returnCursor.GetColumnIndex("_size");
@@ -769,9 +768,8 @@ public static class FilePickerHelper
 
             int read;
             const int maxBufferSize = 1024 * 1024;
-            int bytesAvailable = maxBufferSize;
-            var buffers = new byte[bytesAvailable];
-            while ((read = inputStream.Read(buffers, 0, bytesAvailable)) > 0)
+            var buffers = new byte[maxBufferSize];
+            while ((read = inputStream.Read(buffers, 0, maxBufferSize)) > 0)
             {
                 outputStream.Write(buffers, 0, read);
             }

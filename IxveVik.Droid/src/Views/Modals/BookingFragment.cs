@@ -64,10 +64,9 @@ namespace IxveVik.Droid.Views.Modals
                 OnUrlChanged = OnUrlChanged
             };
 
-            WebSettings? webSettings = webView.Settings;
             // The embedded payment page needs JavaScript. URL changes are reported through
             // OnUrlChanged.
-            webSettings.JavaScriptEnabled = true;
+            webView.Settings.JavaScriptEnabled = true;
 
             webView.SetWebViewClient(webViewClient);
 
