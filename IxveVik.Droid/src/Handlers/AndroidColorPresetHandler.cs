@@ -25,11 +25,11 @@ public static class AndroidColorPresetHandler
         {
             // If the preset cannot be turned into stops, the dictionary stays null and
             // OnPaintSurface draws nothing.
-            if (ColorPresetsHandler.PrepareSKGradientFromPreset(preset, isBorderBlurEffect, out var p0To1ToP0To100ToColors) is false)
+            if (ColorPresetsHandler.PrepareSKGradientFromPreset(preset, isBorderBlurEffect, out var positionToColors) is false)
                 return;
             this.isGradientHorizontal = isGradientHorizontal;
             this.isBorderBlurEffect = isBorderBlurEffect;
-            colorPositionsDictionary = p0To1ToP0To100ToColors;
+            colorPositionsDictionary = positionToColors;
         }
 
         public GradientCanvasView(Context context, Dictionary<float, SKColor> positionToColors, bool isGradientHorizontal)

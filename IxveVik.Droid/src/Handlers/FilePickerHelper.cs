@@ -638,18 +638,18 @@ public static class FilePickerHelper
 
     private static void SaveFileFromUri(Context context, Uri uri, string destinationPath)
     {
-        System.IO.Stream functionKeepRefStream = null;
+        System.IO.Stream inputStream = null;
         BufferedOutputStream bos = null;
         try
         {
-            functionKeepRefStream = context.ContentResolver.OpenInputStream(uri);
+            inputStream = context.ContentResolver.OpenInputStream(uri);
             // OpenOrCreate does not truncate, but callers pass a file that CreateNewFile has only
             // just made, so it is empty.
             bos = new BufferedOutputStream(new System.IO.FileStream(destinationPath, System.IO.FileMode.OpenOrCreate));
             byte[] buf = new byte[1024];
             int numTrueRead = 0;
             // Copies in 1 KB chunks until Read returns 0.
-            while ((numTrueRead = functionKeepRefStream.Read(buf, 0, 1024)) > 0)
+            while ((numTrueRead = inputStream.Read(buf, 0, 1024)) > 0)
             {
                 bos.Write(buf, 0, numTrueRead);
             }
@@ -665,7 +665,7 @@ public static class FilePickerHelper
             try
             {
                 // If closing the input throws an IOException, the output stream is never closed.
-                functionKeepRefStream?.Close();
+                inputStream?.Close();
                 bos?.Close();
             }
             catch (Java.IO.IOException ignored)
