@@ -452,14 +452,14 @@ namespace IxveVik.Droid.Views.Home
                 // change raised off the UI thread.
                 MainThread.BeginInvokeOnMainThread(() =>
                 {
-                    MoveCameraTo((double)ViewModel.UserPosition.Latitude, (double)ViewModel.UserPosition.Longitude, (float)ViewModel.InitMapZoom);
+                    MoveCameraTo(ViewModel.UserPosition.Latitude, ViewModel.UserPosition.Longitude, ViewModel.InitMapZoom);
                 });
             }
             else
             {
                 // Without a known user position, the map centres on the configured default
                 // location.
-                MoveCameraTo(ConfigurationProvider.DefaultMapGeolocationLatitude, ConfigurationProvider.DefaultMapGeolocationLongitude, (float)ViewModel.InitMapZoom);
+                MoveCameraTo(ConfigurationProvider.DefaultMapGeolocationLatitude, ConfigurationProvider.DefaultMapGeolocationLongitude, ViewModel.InitMapZoom);
             }
         }
         
@@ -633,7 +633,7 @@ namespace IxveVik.Droid.Views.Home
             LocationRequest locationRequest = LocationRequest.Create();
             // A priority of 100 is the high-accuracy level, which makes the settings check ask for
             // GPS.
-            locationRequest.SetPriority(100);
+            locationRequest.SetPriority(LocationRequest.PriorityHighAccuracy);
             locationRequest.SetInterval(10 * 1000);
             locationRequest.SetFastestInterval(5 * 1000);
             LocationSettingsRequest.Builder builder = new LocationSettingsRequest.Builder().AddLocationRequest(locationRequest);

@@ -64,10 +64,9 @@ namespace IxveVik.Droid.Views.Modals
                 OnUrlChanged = OnUrlChanged
             };
 
-            WebSettings? webSettings = webView.Settings;
             // The embedded payment page needs JavaScript. URL changes are reported through
             // OnUrlChanged.
-            webSettings.JavaScriptEnabled = true;
+            webView.Settings.JavaScriptEnabled = true;
 
             webView.SetWebViewClient(webViewClient);
 
@@ -89,7 +88,7 @@ namespace IxveVik.Droid.Views.Modals
             if (extendSpinner != null)
             {
                 extendSpinner.ItemSelected += ObjectExtendSpinnerItemSelected;
-                extendSpinner.Adapter = new ArrayAdapter<string>(this.Context, Resource.Layout.simple_extend_title, (IList<string>)ViewModel?.ExtendBookingTime);
+                extendSpinner.Adapter = new ArrayAdapter<string>(this.Context, Resource.Layout.simple_extend_title, ViewModel?.ExtendBookingTime);
             }
 
             if (endTimeTextView != null)
