@@ -304,16 +304,16 @@ namespace TALNENOR.ViewModels.ViewModels.Home
                             localToComeUpBookings.AddRange(preview);
 
                             //refresh CACHE
-                            var curserver = preview.Select(x => x.Model.Id).ToList();
+                            var serverIds = preview.Select(x => x.Model.Id).ToList();
                             //current device
-                            var instance = userLogic.PendingBookings.Select(b => b.Id);
+                            var cachedIds = userLogic.PendingBookings.Select(b => b.Id);
 
                             // Refresh the cache when the server returns a pending id the device
                             // does not hold, or when both lists are empty. Example: server ids [5,
                             // 7], cached [5] gives a refresh; server [5], cached [5, 9] gives
                             // none.
-                            if (curserver.Any(id => !instance.Contains(id))
-                                || curserver.Count == 0 && instance.Count() == 0)
+                            if (serverIds.Any(id => !cachedIds.Contains(id))
+                                || serverIds.Count == 0 && cachedIds.Count() == 0)
                             {
                                 await userLogic.RefreshBookingsLists().ConfigureAwait(false);
                             }
@@ -338,13 +338,13 @@ namespace TALNENOR.ViewModels.ViewModels.Home
                             localToComeUpBookings.AddRange(toComeUpBookingsPreview);
 
                             //refresh CACHE
-                            var curserver = toComeUpBookingsPreview.Select(x => x.Model.Id).ToList();
-                            var instance = userLogic.ToComeBookings.Select(b => b.Id);
+                            var serverIds = toComeUpBookingsPreview.Select(x => x.Model.Id).ToList();
+                            var cachedIds = userLogic.ToComeBookings.Select(b => b.Id);
 
                             // Same cache rule as for pending bookings, checked against the
                             // to-come-up cache.
-                            if (curserver.Any(id => !instance.Contains(id))
-                                || curserver.Count == 0 && instance.Count() == 0)
+                            if (serverIds.Any(id => !cachedIds.Contains(id))
+                                || serverIds.Count == 0 && cachedIds.Count() == 0)
                             {
                                 await userLogic.RefreshBookingsLists().ConfigureAwait(false);
                             }
