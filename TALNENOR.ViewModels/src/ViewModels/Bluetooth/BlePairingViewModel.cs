@@ -64,8 +64,8 @@ namespace TALNENOR.ViewModels.ViewModels.Bluetooth
                (navigateToBookingCommand = new MvxAsyncCommand(NavigateToBookingCommandExecute));
 
         public MvxCommand TapTitleCommand
-            => tapLabelCommand ??
-               (tapLabelCommand = new MvxCommand(TapTitleCommandExecute));
+            => tapTitleCommand ??
+               (tapTitleCommand = new MvxCommand(TapTitleCommandExecute));
 
         public MvxAsyncCommand CopyLogCommand
             => new MvxAsyncCommand(
@@ -175,7 +175,7 @@ namespace TALNENOR.ViewModels.ViewModels.Bluetooth
         private MvxAsyncCommand problemCommand;
         private MvxAsyncCommand extandBookingCommand;
         private MvxAsyncCommand navigateToBookingCommand;
-        private MvxCommand tapLabelCommand;
+        private MvxCommand tapTitleCommand;
         private MvxNotifyPropertyChangedEventSubscription logChangedToken;
 
         private bool isAnimationVisible = true;
