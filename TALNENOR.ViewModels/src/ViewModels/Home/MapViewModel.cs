@@ -285,8 +285,8 @@ namespace TALNENOR.ViewModels.ViewModels.Home
             // of synchronously in the caller.
             await Task.Delay(1);
             // subscribe
-            var _messenger = Mvx.IoCProvider.Resolve<IMvxMessenger>();
-            bookingDoneSubscriptionToken = _messenger.Subscribe<BookingDoneMessage>(BookingDoneMessageReceived);
+            var messenger = Mvx.IoCProvider.Resolve<IMvxMessenger>();
+            bookingDoneSubscriptionToken = messenger.Subscribe<BookingDoneMessage>(BookingDoneMessageReceived);
 
             // The loading screen's BoolParam result decides the path. Null or false leaves the map
             // empty, and an expired session closes the map and opens the welcome screen.
