@@ -44,39 +44,39 @@ namespace TALNENOR.ViewModels.ViewModels.Home
         /// </summary>
         private List<ReservationItemViewModel> toComeUpBookings;
         private List<ReservationItemViewModel> passedBookings;
-        private MvvmCross.Commands.MvxAsyncCommand<ReservationItemViewModel> clickBookingCommand;
+        private MvxAsyncCommand<ReservationItemViewModel> clickBookingCommand;
         private bool isPassedBooking;
-        private MvvmCross.Commands.MvxCommand pendingCommand;
-        private MvvmCross.Commands.MvxCommand toComeUpCommand;
-        private MvvmCross.Commands.MvxCommand passedCommand;
-        private MvvmCross.Commands.MvxCommand noReservationCommand;
-        private MvvmCross.Commands.MvxAsyncCommand loadMoreItemsCommand;
+        private MvxCommand pendingCommand;
+        private MvxCommand toComeUpCommand;
+        private MvxCommand passedCommand;
+        private MvxCommand noReservationCommand;
+        private MvxAsyncCommand loadMoreItemsCommand;
 
         /// <summary>
         /// The booking that ExtendBookingCommand opens for extension. OpenExtendBooking sets it.
         /// </summary>
         private BookingPreview extendBookingContext;
 
-        private MvvmCross.Commands.MvxAsyncCommand extendBookingCommand;
-        private MvvmCross.Plugin.Messenger.MvxSubscriptionToken bookingDoneSubscriptionToken;
+        private MvxAsyncCommand extendBookingCommand;
+        private MvxSubscriptionToken bookingDoneSubscriptionToken;
         private bool isRefreshing;
-        private MvvmCross.Commands.MvxAsyncCommand refreshPendingBookingIfNeededCommand;
-        private MvvmCross.Commands.IMvxAsyncCommand refreshCommand;
+        private MvxAsyncCommand refreshPendingBookingIfNeededCommand;
+        private IMvxAsyncCommand refreshCommand;
 
         private bool shouldDisplayExtendBookingLayer;
 
         private bool isRefreshingOld;
-        private MvvmCross.Commands.IMvxAsyncCommand refreshOldCommand;
+        private IMvxAsyncCommand refreshOldCommand;
 
-        public MvvmCross.Commands.MvxCommand PendingCommand
+        public MvxCommand PendingCommand
         {
             get
             {
-                return pendingCommand ??= new MvvmCross.Commands.MvxCommand(PendingCommandExecute);
+                return pendingCommand ??= new MvxCommand(PendingCommandExecute);
             }
         }
 
-        public MvvmCross.Commands.MvxCommand ToComeUpCommand
+        public MvxCommand ToComeUpCommand
         {
             get
             {
@@ -84,7 +84,7 @@ namespace TALNENOR.ViewModels.ViewModels.Home
             }
         }
 
-        public MvvmCross.Commands.MvxCommand PassedCommand
+        public MvxCommand PassedCommand
         {
             get
             {
@@ -92,7 +92,7 @@ namespace TALNENOR.ViewModels.ViewModels.Home
             }
         }
 
-        public MvvmCross.Commands.MvxCommand NoReservationCommand
+        public MvxCommand NoReservationCommand
         {
             get
             {
@@ -100,20 +100,20 @@ namespace TALNENOR.ViewModels.ViewModels.Home
             }
         }
 
-        public MvvmCross.Commands.MvxAsyncCommand LoadMoreItemsCommand =>
+        public MvxAsyncCommand LoadMoreItemsCommand =>
             loadMoreItemsCommand ??= new MvxAsyncCommand(LoadMoreItemsCommandExecute);
 
-        public MvvmCross.Commands.MvxAsyncCommand ExtendBookingCommand =>
+        public MvxAsyncCommand ExtendBookingCommand =>
             extendBookingCommand ??= new MvxAsyncCommand(ExtendBookingCommandExecute);
 
-        public MvvmCross.Commands.IMvxAsyncCommand RefreshCommand =>
-            refreshCommand ??= new MvvmCross.Commands.MvxAsyncCommand(RefreshCommandExecute);
+        public IMvxAsyncCommand RefreshCommand =>
+            refreshCommand ??= new MvxAsyncCommand(RefreshCommandExecute);
 
-        public MvvmCross.Commands.MvxAsyncCommand RefreshPendingBookingIfNeededCommand =>
+        public MvxAsyncCommand RefreshPendingBookingIfNeededCommand =>
             refreshPendingBookingIfNeededCommand ??= new MvxAsyncCommand(RefreshPendingBookingIfNeededCommandExecute);
 
-        public MvvmCross.Commands.IMvxAsyncCommand RefreshOldCommand =>
-            refreshOldCommand ??= new MvvmCross.Commands.MvxAsyncCommand(RefreshOldCommandExecute);
+        public IMvxAsyncCommand RefreshOldCommand =>
+            refreshOldCommand ??= new MvxAsyncCommand(RefreshOldCommandExecute);
 
         public virtual bool IsRefreshing
         {
@@ -201,7 +201,7 @@ namespace TALNENOR.ViewModels.ViewModels.Home
             set => SetProperty(ref passedBookings, value);
         }
 
-        public MvvmCross.Commands.MvxAsyncCommand<ReservationItemViewModel> ClickBookingCommand =>
+        public MvxAsyncCommand<ReservationItemViewModel> ClickBookingCommand =>
             clickBookingCommand ??= new MvxAsyncCommand<ReservationItemViewModel>(ClickBookingCommandExecute);
 
         public BookingPreview BookingInfo => ExtendBookingContext;
