@@ -160,16 +160,16 @@ namespace TALNENOR.ViewModels.ViewModels.Onboarding
 
         async Task CreateAccountCommandExecute()
         {
-            bool isValid = false;
+            bool hasInvalidField = false;
             // Every field is checked, with no early exit, so all invalid fields get flagged at
-            // once. Despite its name, isValid ends up true when at least one field failed.
+            // once. hasInvalidField ends up true when at least one field failed.
             foreach (var f in checkableFields)
             {
-                isValid |= f.Check() == false;
+                hasInvalidField |= f.Check() == false;
             }
 
 
-            if (isValid == true)
+            if (hasInvalidField == true)
             {
                 return;
             }

@@ -71,15 +71,15 @@ namespace TALNENOR.ViewModels.ViewModels.Onboarding
 
         async Task LoginCommandExecute()
         {
-            bool isValid = false;
+            bool hasInvalidField = false;
             // All fields are checked before returning, so each one shows its error. The flag is
             // true when any check failed.
             foreach (var f in checkableFields)
             {
-                isValid |= f.Check() == false;
+                hasInvalidField |= f.Check() == false;
             }
 
-            if (isValid == true)
+            if (hasInvalidField == true)
             {
                 return;
             }

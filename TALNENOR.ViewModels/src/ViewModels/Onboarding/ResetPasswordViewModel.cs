@@ -91,15 +91,15 @@ namespace TALNENOR.ViewModels.ViewModels.Onboarding
 
         private async Task ResetPasswordCommandExecute()
         {
-            bool check = false;
+            bool hasInvalidField = false;
             foreach (ICheckable field in checkableFields)
             {
                 // Uses |= rather than || so Check() runs on every field even after one fails.
-                // check ends true if any field failed.
-                check |= !field.Check();
+                // hasInvalidField ends true if any field failed.
+                hasInvalidField |= !field.Check();
             }
 
-            if (!check)
+            if (!hasInvalidField)
             {
                 Refit.Insane.PowerPack.Data.Response response = await userLogic.ForgottenPassword(EmailText.TextFieldValue);
 
