@@ -147,7 +147,7 @@ namespace TALNENOR.ViewModels.ViewModels.Common
                 // Splits the span into whole hours and leftover minutes, e.g. 150 minutes gives
                 // _min 30 and _hours 2. The hours include days, so 1 day 2 hours gives 26.
                 var diff = this.dateFilterEnd.Subtract(this.dateFilterStart);
-                var consultationText = string.Empty;
+                var durationText = string.Empty;
                 var _min = diff.TotalMinutes % 60;
                 var _hours = (diff.TotalMinutes - _min) / 60;
 
@@ -155,18 +155,18 @@ namespace TALNENOR.ViewModels.ViewModels.Common
                 // branch that strips the minutes text from the resource format.
                 if (diff.Minutes > 0)
                 {
-                    consultationText = string.Format(
+                    durationText = string.Format(
                         Resources.CalculedPriceLabel,
                         _hours, _min);
                 }
                 else
                 {
-                    consultationText = string.Format(
+                    durationText = string.Format(
                     Resources.CalculedPriceLabel.Replace(Resources.Minutes, string.Empty),
                     _hours, string.Empty);
                 }
 
-                return consultationText;
+                return durationText;
             }
         }
 

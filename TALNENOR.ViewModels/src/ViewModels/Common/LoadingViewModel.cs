@@ -41,13 +41,13 @@ namespace TALNENOR.ViewModels.ViewModels.Common
             string fcmToken = null;
             try
             {
-                if (MvvmCross.Mvx.IoCProvider.TryResolve<IPushNotificationsHandler>(out IPushNotificationsHandler pickCrashHandler))
+                if (MvvmCross.Mvx.IoCProvider.TryResolve<IPushNotificationsHandler>(out IPushNotificationsHandler pushNotificationsHandler))
                 {
-                    fcmToken = pickCrashHandler.GetFCMToken();
+                    fcmToken = pushNotificationsHandler.GetFCMToken();
                     Console.WriteLine("[Firebase] FCM Token " + (fcmToken != null ? "received" : "missing"));
                     if (fcmToken != null)
                     {
-                        await pickCrashHandler.Subscribe();
+                        await pushNotificationsHandler.Subscribe();
                     }
                 }
 

@@ -362,20 +362,20 @@ namespace TALNENOR.ViewModels.ViewModels.Common.Modal
                     var defaultCar = await this.userLogic?.GetLastCarUsed();
                     this.Car = defaultCar;
                     this.CarName = Car?.Name; 
-                    var responseResponse = await  this.parkingLogic.GetParkingPrice(SelectedParking?.Id, new DateParameters
+                    var priceResponse = await  this.parkingLogic.GetParkingPrice(SelectedParking?.Id, new DateParameters
                     {
                         StartDate = DateTimePickerDataContext != null ? DateHelper.ToLocalDateString(DateTimePickerDataContext.DateFilterStart) : null,
                         EndDate = DateTimePickerDataContext != null ? DateHelper.ToLocalDateString(DateTimePickerDataContext.DateFilterEnd) : null,
                     }, this.userLogic.FBUserId);
                     
-                    if (responseResponse.IsSuccess)
+                    if (priceResponse.IsSuccess)
                     {
-                        var value = responseResponse.Results;
+                        var value = priceResponse.Results;
                         PriceLabel = PriceFormatter.FormatPrice(value.CalculedPrice, SelectedParking.Currency);
                     }
                     else
                     {
-                        responseResponse.HandleGenericErrors();
+                        priceResponse.HandleGenericErrors();
                     }
                 }
 
@@ -621,15 +621,15 @@ namespace TALNENOR.ViewModels.ViewModels.Common.Modal
 
                 using (var busyContext = this.StartBusyContext())
                 {
-                    var responseResponse = await this.parkingLogic.GetParkingPrice(bookingPreviewContext.Parking?.Id, dateparam, this.userLogic.FBUserId);
-                    if (responseResponse.IsSuccess)
+                    var priceResponse = await this.parkingLogic.GetParkingPrice(bookingPreviewContext.Parking?.Id, dateparam, this.userLogic.FBUserId);
+                    if (priceResponse.IsSuccess)
                     {
-                        var value = responseResponse.Results;
+                        var value = priceResponse.Results;
                         PriceLabel = PriceFormatter.FormatPrice(value.CalculedPrice, bookingPreviewContext.Parking.Currency);
                     }
                     else
                     {
-                        responseResponse.HandleGenericErrors();
+                        priceResponse.HandleGenericErrors();
                     }
                 }
             }

@@ -160,11 +160,11 @@ namespace TALNENOR.ViewModels.ViewModels.Common.Modal {
     }
 
     public void HandleFile(string path) {
-      var aItem = new FileInfo(path);
+      var fileInfo = new FileInfo(path);
       var byteArray = File.ReadAllBytes(path);
-      var name = aItem.Name;
+      var name = fileInfo.Name;
       // Divides by 1,000,000, not 1,048,576: a 2,500,000 byte file gives 2.5.
-      var size = aItem.Length / 1000000.0;
+      var size = fileInfo.Length / 1000000.0;
       HandleFile(byteArray, name, size);
     }
 
