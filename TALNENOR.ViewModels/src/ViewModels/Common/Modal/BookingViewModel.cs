@@ -312,11 +312,11 @@ namespace TALNENOR.ViewModels.ViewModels.Common.Modal
                 // This rounds the default end up to the next picker step. For example, with a
                 // 15-minute gap and an end at 10:40, 40 % 15 = 10, so 5 minutes are added and the
                 // end becomes 10:45.
-                var gapWithTwoClose = (newDateEnd.Minute % ConfigurationProvider.MapPickerMinutesGapBetweenTwoDates);
-                if (gapWithTwoClose != 0)
+                var minutesPastStep = (newDateEnd.Minute % ConfigurationProvider.MapPickerMinutesGapBetweenTwoDates);
+                if (minutesPastStep != 0)
                 {
-                    var windingToGetGoodMinute = ConfigurationProvider.MapPickerMinutesGapBetweenTwoDates - gapWithTwoClose;
-                    newDateEnd = newDateEnd.AddMinutes(windingToGetGoodMinute);
+                    var minutesToNextStep = ConfigurationProvider.MapPickerMinutesGapBetweenTwoDates - minutesPastStep;
+                    newDateEnd = newDateEnd.AddMinutes(minutesToNextStep);
                 }
             }
             
