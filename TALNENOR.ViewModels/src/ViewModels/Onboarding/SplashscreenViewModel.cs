@@ -48,7 +48,6 @@ namespace TALNENOR.ViewModels.ViewModels.Onboarding
             }
 
             await ConfigurationProvider.Load();
-            _ = ConfigurationProvider.HasConfiguration;
 
             haveSeenOnboarding = await CacheHandler.Get<bool>(CacheKeys.HasSeenOnboarding);
             hasError = false;
