@@ -312,11 +312,11 @@ namespace TALNENOR.ViewModels.ViewModels.Common.Modal
                 // This rounds the default end up to the next picker step. For example, with a
                 // 15-minute gap and an end at 10:40, 40 % 15 = 10, so 5 minutes are added and the
                 // end becomes 10:45.
-                var gapWithTwoClose = (newDateEnd.Minute % ConfigurationProvider.MapPickerMinutesGapBetweenTwoDates);
-                if (gapWithTwoClose != 0)
+                var minutesPastStep = (newDateEnd.Minute % ConfigurationProvider.MapPickerMinutesGapBetweenTwoDates);
+                if (minutesPastStep != 0)
                 {
-                    var windingToGetGoodMinute = ConfigurationProvider.MapPickerMinutesGapBetweenTwoDates - gapWithTwoClose;
-                    newDateEnd = newDateEnd.AddMinutes(windingToGetGoodMinute);
+                    var minutesToNextStep = ConfigurationProvider.MapPickerMinutesGapBetweenTwoDates - minutesPastStep;
+                    newDateEnd = newDateEnd.AddMinutes(minutesToNextStep);
                 }
             }
             
@@ -362,20 +362,20 @@ namespace TALNENOR.ViewModels.ViewModels.Common.Modal
                     var defaultCar = await this.userLogic?.GetLastCarUsed();
                     this.Car = defaultCar;
                     this.CarName = Car?.Name; 
-                    var responseResponse = await  this.parkingLogic.GetParkingPrice(SelectedParking?.Id, new DateParameters
+                    var priceResponse = await  this.parkingLogic.GetParkingPrice(SelectedParking?.Id, new DateParameters
                     {
                         StartDate = DateTimePickerDataContext != null ? DateHelper.ToLocalDateString(DateTimePickerDataContext.DateFilterStart) : null,
                         EndDate = DateTimePickerDataContext != null ? DateHelper.ToLocalDateString(DateTimePickerDataContext.DateFilterEnd) : null,
                     }, this.userLogic.FBUserId);
                     
-                    if (responseResponse.IsSuccess)
+                    if (priceResponse.IsSuccess)
                     {
-                        var value = responseResponse.Results;
+                        var value = priceResponse.Results;
                         PriceLabel = PriceFormatter.FormatPrice(value.CalculedPrice, SelectedParking.Currency);
                     }
                     else
                     {
-                        responseResponse.HandleGenericErrors();
+                        priceResponse.HandleGenericErrors();
                     }
                 }
 
@@ -621,15 +621,15 @@ namespace TALNENOR.ViewModels.ViewModels.Common.Modal
 
                 using (var busyContext = this.StartBusyContext())
                 {
-                    var responseResponse = await this.parkingLogic.GetParkingPrice(bookingPreviewContext.Parking?.Id, dateparam, this.userLogic.FBUserId);
-                    if (responseResponse.IsSuccess)
+                    var priceResponse = await this.parkingLogic.GetParkingPrice(bookingPreviewContext.Parking?.Id, dateparam, this.userLogic.FBUserId);
+                    if (priceResponse.IsSuccess)
                     {
-                        var value = responseResponse.Results;
+                        var value = priceResponse.Results;
                         PriceLabel = PriceFormatter.FormatPrice(value.CalculedPrice, bookingPreviewContext.Parking.Currency);
                     }
                     else
                     {
-                        responseResponse.HandleGenericErrors();
+                        priceResponse.HandleGenericErrors();
                     }
                 }
             }
