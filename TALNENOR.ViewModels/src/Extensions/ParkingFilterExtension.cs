@@ -20,10 +20,9 @@ namespace TALNENOR.ViewModels.Extensions
         }
 
         /// <summary>
-        /// The name does not match the result: it is also true for MaxHeight, the same set that
-        /// gets a slider.
+        /// True for MaxHeight as well as Availability, the same set that gets a slider.
         /// </summary>
-        public static bool IsAvailability(this ParkingFilter parkingFilter) =>
+        public static bool HasSlider(this ParkingFilter parkingFilter) =>
             parkingFilter == ParkingFilter.MaxHeight || parkingFilter == ParkingFilter.Availability;
 
         public static bool HasDescription(this ParkingFilter parkingFilter)
