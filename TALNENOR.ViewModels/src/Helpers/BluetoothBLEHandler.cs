@@ -361,7 +361,7 @@ namespace TALNENOR.ViewModels.Helpers
 			}
 		}
 
-		public async static Task ShowDialogSetting(CancellationTokenSource cancellationToken)
+		public async static Task ShowDialogSetting(CancellationTokenSource cancellationTokenSource)
 		{
 			if (Mvx.IoCProvider.TryResolve(out IUserDialogs userDialog))
 			{
@@ -373,7 +373,7 @@ namespace TALNENOR.ViewModels.Helpers
 					CancelText = Resources.Location_NoPermission_Cancel
 				};
 
-				if (await userDialog.ConfirmAsync(pompConfig, cancellationToken.Token))
+				if (await userDialog.ConfirmAsync(pompConfig, cancellationTokenSource.Token))
 				{
 					try
 					{
@@ -515,13 +515,13 @@ namespace TALNENOR.ViewModels.Helpers
 				}
 
 
-				BleResponse isError = default;
+				BleResponse response = default;
 
 				// Mauvais token
-				if (bleInstruction.GetResponse(ref isError))
+				if (bleInstruction.GetResponse(ref response))
 				{
 					// Delai de 1 sec avant de reessayer l'envoie de l'instruction
-					if (isError == BleResponse.BadToken && InstructionsSentStack.Count(i => i.InstructionKind == bleInstruction.InstructionKind) < 100)
+					if (response == BleResponse.BadToken && InstructionsSentStack.Count(i => i.InstructionKind == bleInstruction.InstructionKind) < 100)
 					{
 						// The resend reuses the stored message text, which holds the token value
 						// from the time it was first formatted.

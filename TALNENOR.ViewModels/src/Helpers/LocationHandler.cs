@@ -28,10 +28,10 @@ namespace TALNENOR.ViewModels.Helpers
         /// <returns>The user position process.</returns>
         public static async Task<(bool, Coordinates)> LoadUserPosition(bool askUserIfNeeded = false)
         {
-            var cancellationToken = new CancellationTokenSource();
+            var cancellationTokenSource = new CancellationTokenSource();
             // The token applies only to the fresh position request; the fallback to the last known
             // location has no timeout.
-            cancellationToken.CancelAfter(_timeBeforeAbortSearchLocation);
+            cancellationTokenSource.CancelAfter(_timeBeforeAbortSearchLocation);
 
             (bool, Coordinates) result = (false, null);
 
@@ -48,7 +48,7 @@ namespace TALNENOR.ViewModels.Helpers
                     {
                         // A timeout raises an exception, which the catch turns into a failed
                         // result without trying the last known location.
-                        var position = await Geolocation.GetLocationAsync(new GeolocationRequest(), cancellationToken.Token);
+                        var position = await Geolocation.GetLocationAsync(new GeolocationRequest(), cancellationTokenSource.Token);
                         if (position == null)
                         {
                             position = await Geolocation.GetLastKnownLocationAsync();

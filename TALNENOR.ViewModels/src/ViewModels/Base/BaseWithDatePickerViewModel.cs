@@ -18,11 +18,11 @@ namespace TALNENOR.ViewModels.ViewModels.Base {
         public void UpdateDatePickerWithHourOfNow () {
             //In case of user set current date and set "any" time then switch on this day again => set current hour instead of 00
             DateTime savedDate = DateTimePickerDataContext.DateFilterStart;
-            DateTime newTimeSpan = DateHelper.GetRoundedStartDateTime (DateTime.Now);
+            DateTime roundedNow = DateHelper.GetRoundedStartDateTime (DateTime.Now);
             // Only a start earlier than the rounded current time is moved forward; later starts
             // are kept.
-            if (savedDate < newTimeSpan) {
-                DateTimePickerDataContext.DateFilterStart = newTimeSpan;
+            if (savedDate < roundedNow) {
+                DateTimePickerDataContext.DateFilterStart = roundedNow;
                 DateTimePickerDataContext.CheckMinimumDiff (true);
                 DateTimePickerDataContext.NotifyHourModification ();
             }
