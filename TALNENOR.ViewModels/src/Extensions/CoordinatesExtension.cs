@@ -22,7 +22,7 @@ namespace TALNENOR.ViewModels.Extensions
         {
             // Plain Euclidean distance in degrees, not metres; it is only good for comparing
             // nearby points.
-            return System.Math.Sqrt(System.Math.Pow(coordinates.Latitude - originCoordinates.Latitude, 2) + System.Math.Pow(coordinates.Longitude - originCoordinates.Longitude, 2) * 1);
+            return System.Math.Sqrt(System.Math.Pow(coordinates.Latitude - originCoordinates.Latitude, 2) + System.Math.Pow(coordinates.Longitude - originCoordinates.Longitude, 2));
         }
     }
 }

@@ -168,12 +168,10 @@ namespace TALNENOR.ViewModels.ViewModels.Base
                     Longitude = (double)CurrentParking.Address.Longitude
                 };
 
-                var name = CurrentParking.Name;
-
                 var mapOptions = new MapLaunchOptions
                 {
                     NavigationMode = NavigationMode.Driving,
-                    Name = name
+                    Name = CurrentParking.Name
                 };
 
                 // A registered platform handler gets the first try. Map.OpenAsync is used when
