@@ -82,8 +82,8 @@ namespace TALNENOR.ViewModels.Processes
         /// </summary>
         private async Task<bool> CheckIfUserHasPhone()
         {
-            // Called with false, presumably not forcing a refresh; the user info is read again
-            // after navigation to see edits.
+            // Called with false, so the user info held in memory is used when there is one; the
+            // user info is read again after navigation to see edits.
             var userInfo = await userLogic.GetCurrentUserInfo(false);
             if (!userInfo.HasPhoneNumber())
             {
